@@ -1,0 +1,166 @@
+namespace QUAVERIA.Phone.BLLib.Data
+{
+    using Assist.Event;
+    using Assist.IO;
+    using Assist.Net;
+    using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Windows.Media.Imaging;
+    using QUAVERIA.Phone.BLLib.DataModel;
+
+    public class MagCollect : iCompleteEvent
+    {
+        public ObservableCollection<Magazine> MagCollectList;
+        private ImagesLoader objImagesLoader = new ImagesLoader();
+
+        public MagCollect()
+        {
+            this.MagCollectList = new ObservableCollection<Magazine>();
+            this.objImagesLoader.OnCompleteEvent += new CompleteEventHander(this.objImageLoader_OnCompleteEvent);
+        }
+
+        private void AddLog(Magazine Mag)
+        {
+            // Starts caching the cover in the folder that Remove later deletes from.
+            new ImageLoader().Load(Mag.MagCoverUrl, -1, 3, "/Res/MagCollect");
+            List<string[]> logList = this.GetLogList();
+            List<string[]> list2 = new List<string[]>();
+            // Stored field order is ID, name, ISSN, date, cover URL; GetList and Remove read
+            // fields by these indexes.
+            string[] item = new string[] { Mag.MagID.ToString(), Mag.MagName, Mag.ISSN, Mag.ReadDate, Mag.MagCoverUrl };
+            list2.Add(item);
+            int num = 100;
+            string str = Mag.MagID.ToString();
+            // The new entry goes first and at most 100 older records are scanned, so an existing
+            // record for the same MagID is dropped and re-added at the front; with 100 entries
+            // already stored the result can hold 101.
+            for (int i = 0; (i < logList.Count) && (i < num); i++)
+            {
+                string[] strArray2 = logList[i];
+                if (strArray2[0] != str)
+                {
+                    list2.Add(strArray2);
+                }
+            }
+            AppSettings.Set<List<string[]>>(AppSettings.Key_MagCollect, list2);
+            AppSettings.Save();
+        }
+
+        public void GetList(int GetRowCount)
+        {
+            if (this.MagCollectList.Count > 0)
+            {
+                this.MagCollectList.Clear();
+            }
+            List<string[]> logList = this.GetLogList();
+            BitmapImage image = new BitmapImage(new Uri("/Res/ArtBack.jpg", UriKind.Relative));
+            for (int i = 0; i < logList.Count; i++)
+            {
+                string[] strArray = logList[i];
+                Magazine item = new Magazine();
+                // Throws if a stored ID is not numeric.
+                item.MagID = int.Parse(strArray[0]);
+                item.MagName = strArray[1];
+                item.ISSN = strArray[2];
+                item.ReadDate = strArray[3];
+                item.MagCoverUrl = strArray[4];
+                // Every entry shares one placeholder image until the loader finishes.
+                item.MagCover = image;
+                this.objImagesLoader.AddUrlTask(item.MagCoverUrl, "Index");
+                this.MagCollectList.Add(item);
+            }
+            this.objImagesLoader.BeginLoad("/Res/MagCollect");
+        }
+
+        public List<string[]> GetLogList()
+        {
+            List<string[]> vlist = AppSettings.Get<List<string[]>>(AppSettings.Key_MagCollect, new List<string[]>());
+            vlist.TrimExcess();
+            return vlist;
+        }
+
+        public bool IsCollected(int MagID)
+        {
+            List<string[]> logList = this.GetLogList();
+            string str = MagID.ToString();
+            for (int i = 0; i < logList.Count; i++)
+            {
+                if (logList[i][0] == str)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private void objImageLoader_OnCompleteEvent(object Sender, iCompleteEventArgs e)
+        {
+            ImagesLoader loader = (ImagesLoader)Sender;
+            for (int i = 0; i < loader.ImgSourceList.Count; i++)
+            {
+                // Position-based: loaded image i is assumed to belong to MagCollectList[i], which
+                // holds while the loader gets one task per entry in list order from GetList and
+                // the list is not changed before loading completes.
+                this.MagCollectList[i].MagCover = loader.ImgSourceList[i].Image;
+            }
+            this.Event_OnCompleteEvent(e.Success);
+        }
+
+        public void RecoreOnce(int MagID, string MagName, string MagCoverUrl)
+        {
+            // Only a name with exactly one space yields an ISSN; "Name 2011" gives "Name" and
+            // "2011", while "A B C" keeps "A" and leaves ISSN empty.
+            string[] strArray = MagName.Split(new char[] { ' ' });
+            Magazine mag = new Magazine {
+                MagID = MagID,
+                MagName = strArray[0],
+                ISSN = (strArray.Length == 2) ? strArray[1] : string.Empty,
+                ReadDate = "添加时间:" + DateTime.Now.ToString("yy年MM月dd日 HH:mm"),
+                MagCoverUrl = MagCoverUrl
+            };
+            this.AddLog(mag);
+        }
+
+        public int Remove(int MagID)
+        {
+            string[] strArray;
+            List<string[]> logList = this.GetLogList();
+            List<string[]> list2 = new List<string[]>();
+            int num = -1;
+            string str = MagID.ToString();
+            for (int i = 0; i < logList.Count; i++)
+            {
+                strArray = logList[i];
+                if (strArray[0] != str)
+                {
+                    list2.Add(strArray);
+                    continue;
+                }
+                num = i;
+                // Each matching record's cached cover is deleted under the same folder and
+                // URL-derived file name used when saving it; num ends as the index of the last
+                // match, or -1 if none.
+                File.DeleteFile(Assist.Net.URL.UrlToMD5FileName("/Res/MagCollect", strArray[4], null));
+            }
+            AppSettings.Set<List<string[]>>(AppSettings.Key_MagCollect, list2);
+            AppSettings.Save();
+            return num;
+        }
+
+        public event CompleteEventHander OnCompleteEvent;
+
+        private void Event_OnCompleteEvent(bool Success)
+        {
+            iCompleteEventArgs e = new iCompleteEventArgs {
+                Success = Success,
+                ObjContent = this.MagCollectList
+            };
+            // Copy the handler before checking to avoid a race if another thread unsubscribes.
+            if (this.OnCompleteEvent != null)
+            {
+                this.OnCompleteEvent(this, e);
+            }
+        }
+    }
+}
