@@ -60,7 +60,7 @@ namespace Assist.CodeTemplate
             {
                 // The reply must contain wml, then card, then DataModule; if any level is missing
                 // the next Element call is made on null and throws.
-                XDocument xDoc = XDocument.Parse(e.Content);
+                XDocument xDoc = XDocument.Parse(e.StrContent);
                 var W = xDoc.Element("wml");
                 var C = W.Element("card");
                 BindData(C.Element("DataModule"));//绑定数据

@@ -136,6 +136,23 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
             t.SetText(s);
         }
 
+        /// <summary>
+        /// Stops the chunked binding before its next line.
+        /// </summary>
+        public void pause()
+        {
+            BindTexting = false;
+        }
+
+        /// <summary>
+        /// Binds the text again in full when a pause cut the binding short.
+        /// </summary>
+        public void resume()
+        {
+            if (!BindTexting && ContentText != null)
+                SetText(string.Join("\n", ContentText));
+        }
+
         public string Text
         {
             set

@@ -313,7 +313,7 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
                 if (IsClickLoading == false)
                 {
                     IsClickLoading = true;
-                    Assist.Ctrl.Dispatcher.SetTimeout(1800, () =>
+                    Assist.Ctrl.UIHelper.SetTimeout(1800, () =>
                     {
                         IsClickLoading = false;
                     });

@@ -20,6 +20,12 @@ namespace QUAVERIA.Phone.BLLib.Data
         public ObservableCollection<ArticleModel> ArticleModelList { get; set; }
 
 
+        //加载
+        public void Load()
+        {
+            base.Load(false, null);
+        }
+
         //将返回文本转为列表
         public override void BindToList(bool IsSuccess, string BindList)
         {

@@ -19,6 +19,14 @@ namespace QUAVERIA.Phone.BLLib.Data
         }
 
         /// <summary>
+        /// Loads the brands of one channel.
+        /// </summary>
+        public void Load(int NodeID)
+        {
+            base.Load(false, InterfaceUrl + "&nodeid=" + NodeID);
+        }
+
+        /// <summary>
         /// Expects wml/card/brandlist; a missing element or attribute throws, and IsSuccess is not
         /// checked before parsing.
         /// </summary>
