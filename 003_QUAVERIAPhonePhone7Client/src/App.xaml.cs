@@ -11,6 +11,9 @@ namespace QUAVERIA.Phone.Phone7Client
     {
         public static bool LoadNew = false;
 
+        /// <summary>The app's own version, e.g. "1.5.0".</summary>
+        public static readonly string Version = new System.Reflection.AssemblyName(typeof(App).Assembly.FullName).Version.ToString(3);
+
         public PhoneApplicationFrame RootFrame { get; private set; }
 
         public static string InterfaceUrlRoot = null;
@@ -79,6 +82,16 @@ namespace QUAVERIA.Phone.Phone7Client
                     throw new Exception("Network No Connection");
                 }
             }
+
+            // Data from older versions is migrated first; the cache cleaning that the settings
+            // page defers runs on the first start with a network.
+            new QUAVERIA.Phone.BLLib.Adapter.VerCommander().CheckVer(Version);
+            if (Assist.Net.NetworkStatus.HasNetwork && Assist.IO.AppSettings.Get<bool>(Assist.IO.AppSettings.Key_CleanBufferFile, false))
+            {
+                new QUAVERIA.Phone.BLLib.Data.StorageFile().CleanBufferFile();
+                Assist.IO.AppSettings.Set<bool>(Assist.IO.AppSettings.Key_CleanBufferFile, false);
+            }
+            Assist.IO.AppSettings.Save();
         }
 
         private void Application_Activated(object sender, Microsoft.Phone.Shell.ActivatedEventArgs e)

@@ -5,7 +5,6 @@ using Microsoft.Phone.Controls;
 using QUAVERIA.Phone.BLLib;
 using QUAVERIA.Phone.BLLib.Data;
 using QUAVERIA.Phone.BLLib.DataModel;
-using QUAVERIA.Phone.BLLib.UI;
 
 namespace QUAVERIA.Phone.Phone7Client
 {

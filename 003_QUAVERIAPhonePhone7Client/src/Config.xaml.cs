@@ -9,13 +9,12 @@ using Microsoft.Phone.Shell;
 using QUAVERIA.Phone.BLLib;
 using QUAVERIA.Phone.BLLib.Data;
 using QUAVERIA.Phone.BLLib.DataModel;
-using QUAVERIA.Phone.BLLib.UI;
 
 namespace QUAVERIA.Phone.Phone7Client
 {
-    public partial class Config : PhoneApplicationPage
+    public partial class ConfigPage : PhoneApplicationPage
     {
-        public Config()
+        public ConfigPage()
         {
             InitializeComponent();
         }

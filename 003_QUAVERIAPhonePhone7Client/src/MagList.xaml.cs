@@ -41,9 +41,9 @@ namespace QUAVERIA.Phone.Phone7Client
             if (BrandID > 0)
             {
                 // This local hides the objGetMaglist field, so the field stays null.
-                QUAVERIA.Phone.BLLib.Data.GetMaglist objGetMaglist = new QUAVERIA.Phone.BLLib.Data.GetMaglist();
+                QUAVERIA.Phone.BLLib.Data.GetMaglist objGetMaglist = new QUAVERIA.Phone.BLLib.Data.GetMaglist(App.InterfaceUrlRoot, App.UrlParameter);
                 objGetMaglist.OnCompleteEvent += new Assist.Event.CompleteEventHander(objGetMaglist_OnCompleteEvent);
-                objGetMaglist.Load(App.InterfaceUrlRoot, App.UrlParameter, BrandID);
+                objGetMaglist.Load(BrandID, 0, 20);
                 // The list is bound as soon as Load starts, so MagModelList is expected to fill in
                 // place once the data arrives.
                 this.lstBrand.DataContext = objGetMaglist.MagModelList;

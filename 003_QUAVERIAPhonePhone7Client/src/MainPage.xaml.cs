@@ -5,7 +5,6 @@ using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using QUAVERIA.Phone.BLLib.Data;
-using Assist.Device;
 using Assist.Ctrl;
 using Assist;
 using Microsoft.Phone.Tasks;
@@ -29,7 +28,7 @@ namespace QUAVERIA.Phone.Phone7Client
 
             // The login result becomes App.UrlParameter, which every later data request here
             // passes on, so the index is only requested after this completes.
-            QUAVERIA.Phone.BLLib.Data.Login objLogin = new BLLib.Data.Login(App.InterfaceUrlRoot);
+            QUAVERIA.Phone.BLLib.Data.Login objLogin = new BLLib.Data.Login(App.InterfaceUrlRoot, App.Version, App.Version);
             objLogin.OnCompleteEvent += new Assist.Event.CompleteEventHander(objLogin_OnCompleteEvent);
             Debug.Trace("开始登录");
             objLogin.UserLogin();
@@ -46,12 +45,12 @@ namespace QUAVERIA.Phone.Phone7Client
         }
 
         /// <summary>
-        /// Runs on success and on failure: UrlParameter is set from e.Content either way, and the
+        /// Runs on success and on failure: UrlParameter is set from e.StrContent either way, and the
         /// index load below starts even when sign-in failed.
         /// </summary>
         private void objLogin_OnCompleteEvent(object Sender, Assist.Event.iCompleteEventArgs e)
         {
-            App.UrlParameter = e.Content;
+            App.UrlParameter = e.StrContent;
             if (e.Success)
             {
                 Debug.Trace("登录成功");
@@ -188,7 +187,7 @@ namespace QUAVERIA.Phone.Phone7Client
 
         private void hlinktest_Click(object sender, RoutedEventArgs e)
         {
-            NavigationService.Navigate(new Uri("/Config.xaml", UriKind.Relative));
+            NavigationService.Navigate(new Uri("/Config/Config_Intro.xaml", UriKind.Relative));
         }
 
         private void AppBar_zsfl_Click(object sender, EventArgs e)
@@ -208,7 +207,7 @@ namespace QUAVERIA.Phone.Phone7Client
 
         private void AppBar_xtsz_Click(object sender, EventArgs e)
         {
-            NavigationService.Navigate(new Uri("/Config.xaml", UriKind.Relative));
+            NavigationService.Navigate(new Uri("/Config/Config_Intro.xaml", UriKind.Relative));
         }
 
         private void AppBar_gy_Click(object sender, EventArgs e)

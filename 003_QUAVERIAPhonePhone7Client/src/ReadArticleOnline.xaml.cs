@@ -15,6 +15,7 @@ using System.IO.IsolatedStorage;
 using Assist.IO;
 using System.Windows.Interop;
 using System.Windows.Input;
+using Config = QUAVERIA.Phone.BLLib.Config;
 namespace QUAVERIA.Phone.Phone7Client
 {
     public partial class ReadArticleOnline : PhoneApplicationPage

@@ -7,7 +7,6 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using QUAVERIA.Phone.BLLib.Data;
 using QUAVERIA.Phone.BLLib.DataModel;
-using QUAVERIA.Phone.BLLib.Tools;
 using Assist;
 using QUAVERIA.Phone.BLLib.Ctrl;
 using System.Windows.Input;
@@ -48,6 +47,7 @@ namespace QUAVERIA.Phone.Phone7Client
             this.Ctrl_ProcessWait.ProcessUpdate("已经缓存杂志" + Percent + "%", Percent);
             if (Percent >= 100)
             {
+                new MagDownloadList().RecoreOnce(objVmag.VMagazine.MagID, objVmag.VMagazine.MagName, objVmag.VMagazine.Articles[0].ArticlePicFullURL);
 
                 this.Ctrl_ProcessWait.ProcessEnd();
                 this.PivMag.Opacity = 1;

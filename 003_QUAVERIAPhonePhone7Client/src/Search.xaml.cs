@@ -119,7 +119,7 @@ namespace QUAVERIA.Phone.Phone7Client
                 // The delay puts the button update on the dispatcher after this handler returns.
                 // Prev is enabled only above page 1 and Next only below PageCount, e.g. page 2 of
                 // 2 enables Prev only.
-                Assist.Ctrl.Dispatcher.SetTimeout(500, () =>
+                Assist.Ctrl.UIHelper.SetTimeout(500, () =>
                 {
                     (base.ApplicationBar.Buttons[0] as Microsoft.Phone.Shell.ApplicationBarIconButton).IsEnabled = (this.CurrentPageIndex > 1);
                     (base.ApplicationBar.Buttons[1] as Microsoft.Phone.Shell.ApplicationBarIconButton).IsEnabled = true;

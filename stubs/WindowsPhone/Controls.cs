@@ -140,7 +140,8 @@ namespace System.Windows.Controls
     [ContentProperty("Text")]
     public class TextBlock : FrameworkElement
     {
-        public string Text { get; set; } = string.Empty;
+        string text = string.Empty;
+        public string Text { get { return text; } set { text = value ?? string.Empty; } }
         public Brush Foreground { get; set; }
         public double FontSize { get; set; } = 20;
         public TextWrapping TextWrapping { get; set; }

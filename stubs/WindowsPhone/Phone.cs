@@ -214,6 +214,7 @@ namespace PhoneStandIn
             if (page == null) return null;
             var named = new[] { page }.Concat(VisualTreeHelper.Descendants(page)).OfType<FrameworkElement>().FirstOrDefault(e => e.Name == name);
             if (named != null) return named;
+            if (page.FindName(name) != null) return page.FindName(name);
             var bar = page.ApplicationBar;
             return bar == null ? null : bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>()).FirstOrDefault(b => b.Text == name);
         }
@@ -327,7 +328,7 @@ namespace PhoneStandIn
             else if (e is Image && ((Image)e).Source is BitmapImage)
             {
                 var b = (BitmapImage)((Image)e).Source;
-                text = "[image " + b.UriSource + " " + b.PixelWidth + "x" + b.PixelHeight + "]";
+                text = "[image " + (b.UriSource == null ? "" : b.UriSource + " ") + b.PixelWidth + "x" + b.PixelHeight + "]";
             }
             else if (e is WebBrowser) text = "web: " + ((WebBrowser)e).Source;
             else if (e is Pivot) text = "pivot: " + ((Pivot)e).Title + " (item " + ((Pivot)e).SelectedIndex + ")";
@@ -335,7 +336,7 @@ namespace PhoneStandIn
             else if (e is PivotItem) text = "-- " + ((PivotItem)e).Header + " --";
             else if (e is PanoramaItem) text = "-- " + ((PanoramaItem)e).Header + " --";
             else if (e is ItemsControl && label != null) text = "list:";
-            return text == null ? (label == null || e is Panel || e is ItemsControl ? null : label.TrimEnd()) : label + text;
+            return text == null ? (e.HasTapHandlers ? label.TrimEnd() : null) : label + text;
         }
     }
 }

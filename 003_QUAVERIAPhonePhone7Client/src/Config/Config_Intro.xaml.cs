@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Microsoft.Phone.Controls;
 using System.IO.IsolatedStorage;
 
-namespace QUAVERIA.Phone.Phone7Client.Config
+namespace QUAVERIA.Phone.Phone7Client
 {
     public partial class Config_Intro : PhoneApplicationPage
     {

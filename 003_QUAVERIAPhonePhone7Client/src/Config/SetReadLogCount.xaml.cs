@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using Microsoft.Phone.Controls;
 
-namespace QUAVERIA.Phone.Phone7Client.Config
+namespace QUAVERIA.Phone.Phone7Client
 {
     public partial class SetReadLogCount : PhoneApplicationPage
     {
