@@ -11,7 +11,7 @@ namespace System.Windows.Threading
         internal static readonly Dispatcher UI = new Dispatcher();
         internal Thread Thread;
         internal readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
-        internal int InFlight;
+        internal PhoneSynchronizationContext Context;
         readonly Queue<Action> queue = new Queue<Action>();
         readonly AutoResetEvent signal = new AutoResetEvent(false);
 
@@ -27,10 +27,10 @@ namespace System.Windows.Threading
         internal void Attach()
         {
             Thread = Thread.CurrentThread;
-            SynchronizationContext.SetSynchronizationContext(new PhoneSynchronizationContext());
+            Context = new PhoneSynchronizationContext();
+            SynchronizationContext.SetSynchronizationContext(Context);
             lock (queue) queue.Clear();
             Timers.Clear();
-            InFlight = 0;
         }
 
         /// <summary>Runs what is queued and the timers that are due; true when anything ran.</summary>
@@ -61,7 +61,7 @@ namespace System.Windows.Threading
             get
             {
                 lock (queue) if (queue.Count > 0) return false;
-                return InFlight == 0 && !Timers.Any(t => t.IsEnabled && !t.Ticked && t.Interval <= TimeSpan.FromSeconds(1));
+                return Context.InFlight == 0 && !Timers.Any(t => t.IsEnabled && !t.Ticked && t.Interval <= TimeSpan.FromSeconds(1));
             }
         }
 
@@ -93,10 +93,15 @@ namespace System.Windows.Threading
         internal void RaiseTick() { if (Tick != null) Tick(this, EventArgs.Empty); }
     }
 
-    /// <summary>Posts to the UI dispatcher and counts the asynchronous operations in flight.</summary>
+    /// <summary>Posts to the UI dispatcher and counts the asynchronous operations in flight; one per start of the phone, so work left by an earlier start is dropped.</summary>
     class PhoneSynchronizationContext : SynchronizationContext
     {
-        public override void Post(SendOrPostCallback d, object state) { Dispatcher.UI.BeginInvoke(() => d(state)); }
+        internal int InFlight;
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            if (Dispatcher.UI.Context == this) Dispatcher.UI.BeginInvoke(() => d(state));
+        }
 
         public override void Send(SendOrPostCallback d, object state)
         {
@@ -106,8 +111,8 @@ namespace System.Windows.Threading
             done.Wait();
         }
 
-        public override void OperationStarted() { Interlocked.Increment(ref Dispatcher.UI.InFlight); }
-        public override void OperationCompleted() { Interlocked.Decrement(ref Dispatcher.UI.InFlight); }
+        public override void OperationStarted() { Interlocked.Increment(ref InFlight); }
+        public override void OperationCompleted() { Interlocked.Decrement(ref InFlight); }
         public override SynchronizationContext CreateCopy() { return this; }
     }
 }
