@@ -86,3 +86,49 @@ namespace Tests
         public void Dispose() { listener.Stop(); }
     }
 }
+
+namespace Tests
+{
+    using System.Linq;
+    using System.Windows;
+    using System.Windows.Controls;
+    using Microsoft.AspNetCore.Builder;
+
+    /// <summary>Starts the app as the phone does, with the magazine server stand-in behind the proxy setting.</summary>
+    static class AppRun
+    {
+        static WebApplication server;
+        static readonly string folder = Path.Combine(Path.GetTempPath(), "magazine-server-" + Environment.ProcessId);
+
+        internal static string ServerLog
+        {
+            get { var f = Path.Combine(folder, "magazine-server.log"); return File.Exists(f) ? File.ReadAllText(f) : string.Empty; }
+        }
+
+        internal static void Launch(bool fresh = true, bool network = true, params MessageBoxResult[] answers)
+        {
+            if (server == null)
+            {
+                var ui = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(null);
+                Directory.CreateDirectory(folder);
+                server = MagazineServer.Server.Start(0, folder);
+                SynchronizationContext.SetSynchronizationContext(ui);
+            }
+            if (fresh) PhoneFolder.Fresh();
+            Phone.Messages.Clear();
+            Phone.Reports.Clear();
+            Phone.Answers.Clear();
+            Phone.SetProxy(server.Urls.First());
+            Phone.Network = network;
+            foreach (var a in answers) Phone.Answers.Enqueue(a);
+            Phone.Start(typeof(QUAVERIA.Phone.Phone7Client.App));
+        }
+
+        /// <summary>Launches a fresh phone online, declining the update notice.</summary>
+        internal static void Home() { Launch(true, true, MessageBoxResult.Cancel); }
+
+        internal static string Text(string name) { return ((TextBlock)Phone.Find(name)).Text; }
+        internal static List<object> Items(string list) { return ((ItemsControl)Phone.Find(list)).ItemsSource.Cast<object>().ToList(); }
+    }
+}

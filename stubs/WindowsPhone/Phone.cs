@@ -230,6 +230,12 @@ namespace PhoneStandIn
         {
             var target = Find(name);
             if (target == null) throw new ArgumentException("Nothing named " + name + " on this screen.");
+            Tap(target);
+        }
+
+        /// <summary>Taps an element or an application bar item.</summary>
+        public static void Tap(object target)
+        {
             Run(() =>
             {
                 if (target is ApplicationBarMenuItem) ((ApplicationBarMenuItem)target).RaiseClick();
@@ -248,7 +254,16 @@ namespace PhoneStandIn
             });
         }
 
-        public static void Type(string box, string text) { var t = Get<TextBox>(box); Run(() => t.Text = text); }
+        /// <summary>Types into a text box, or sets a slider to the typed number.</summary>
+        public static void Type(string box, string text)
+        {
+            var e = Get<Control>(box);
+            Run(() =>
+            {
+                if (e is RangeBase) ((RangeBase)e).Value = double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+                else ((TextBox)e).Text = text;
+            });
+        }
         public static void Key(string box, int platformKeyCode) { var e = Get<UIElement>(box); Run(() => e.RaiseKeyUp(platformKeyCode)); }
 
         /// <summary>A finger drawn 200 pixels left or right: a pivot turns, anything else gets the manipulation.</summary>
