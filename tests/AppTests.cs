@@ -115,6 +115,16 @@ namespace Tests
             Assert.Contains("时尚先锋 2012年1月刊 已添加到收藏夹", Phone.Messages);
             Assert.True(new QUAVERIA.Phone.BLLib.Data.MagCollect().IsCollected(101));
 
+            var buffer = (ApplicationBarIconButton)Phone.Page.ApplicationBar.Buttons[0];
+            Phone.Network = false;
+            Phone.Tap("缓存");
+            Assert.False(buffer.IsEnabled);
+            Phone.Back();
+            Assert.IsType<Reader>(Phone.Page);
+            Assert.True(buffer.IsEnabled);
+            Assert.False(new MagDownloadList().IsDownload(101));
+            Phone.Network = true;
+
             Phone.Tap("缓存");
             Assert.True(new MagDownloadList().IsDownload(101));
             var vmag = new VMAG(App.InterfaceUrlRoot, App.UrlParameter, App.ArticleImageUrlRoot);

@@ -157,7 +157,7 @@ namespace System.Windows.Controls
             {
                 if (text == (value ?? string.Empty)) return;
                 text = value ?? string.Empty;
-                TextChanged?.Invoke(this, new TextChangedEventArgs { OriginalSource = this });
+                TextChanged?.Invoke(this, new TextChangedEventArgs());
             }
         }
         public event TextChangedEventHandler TextChanged;
@@ -277,7 +277,7 @@ namespace System.Windows.Controls
         public event RoutedEventHandler Click;
         internal override void Tap()
         {
-            if (IsEnabled) Click?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            if (IsEnabled) Click?.Invoke(this, new RoutedEventArgs());
         }
     }
 
@@ -311,7 +311,7 @@ namespace System.Windows.Controls
                 while (root.ParentElement != null) root = root.ParentElement;
                 foreach (var other in VisualTreeHelper.Descendants(root).OfType<RadioButton>())
                     if (other != this && other.GroupName == GroupName) other.IsChecked = false;
-                Checked?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+                Checked?.Invoke(this, new RoutedEventArgs());
             }
         }
 
@@ -329,7 +329,7 @@ namespace System.Windows.Controls
 
         void SetState(MediaElementState state)
         {
-            Dispatcher.BeginInvoke(() => { CurrentState = state; CurrentStateChanged?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); });
+            Dispatcher.BeginInvoke(() => { CurrentState = state; CurrentStateChanged?.Invoke(this, new RoutedEventArgs()); });
         }
     }
 

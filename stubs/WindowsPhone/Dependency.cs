@@ -97,10 +97,7 @@ namespace System.Windows
         public double Y { get; set; }
     }
 
-    public class RoutedEventArgs : EventArgs
-    {
-        public object OriginalSource { get; internal set; }
-    }
+    public class RoutedEventArgs : EventArgs { }
 
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
     {
@@ -167,7 +164,6 @@ namespace System.Windows
         }
 
         internal void RaiseKeyUp(int code) { KeyUp?.Invoke(this, new KeyEventArgs { PlatformKeyCode = code }); }
-        internal void RaiseMouseMove() { MouseMove?.Invoke(this, new MouseEventArgs()); }
     }
 
     public class FrameworkElement : UIElement
@@ -179,7 +175,6 @@ namespace System.Windows
         public object Tag { get; set; }
         public double Width { get { return (double)GetValue(WidthProperty); } set { SetValue(WidthProperty, value); } }
         public double Height { get { return (double)GetValue(HeightProperty); } set { SetValue(HeightProperty, value); } }
-        public DependencyObject Parent { get { return ParentElement; } }
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;
 
@@ -230,8 +225,8 @@ namespace System.Windows
 
         internal void RaiseLoaded(bool loaded)
         {
-            if (loaded) Loaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
-            else Unloaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            if (loaded) Loaded?.Invoke(this, new RoutedEventArgs());
+            else Unloaded?.Invoke(this, new RoutedEventArgs());
             foreach (var c in Kids.OfType<FrameworkElement>().ToArray()) c.RaiseLoaded(loaded);
         }
     }

@@ -63,7 +63,6 @@ namespace Microsoft.Phone.Info
     {
         public static long ApplicationCurrentMemoryUsage { get { return GC.GetTotalMemory(false); } }
         public static long ApplicationPeakMemoryUsage { get { return Environment.WorkingSet; } }
-        public static long DeviceTotalMemory { get { return GC.GetGCMemoryInfo().TotalAvailableMemoryBytes; } }
     }
 }
 
@@ -81,7 +80,6 @@ namespace System.Net
     public static class HttpUtility
     {
         public static string UrlEncode(string url) { return WebUtility.UrlEncode(url); }
-        public static string UrlDecode(string url) { return WebUtility.UrlDecode(url); }
     }
 }
 

@@ -19,7 +19,6 @@ namespace System.Windows.Media
 
     public static class Colors
     {
-        public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
         public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
         public static Color Green { get { return Color.FromArgb(255, 0, 128, 0); } }
         public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
@@ -95,7 +94,6 @@ namespace System.Windows.Media.Imaging
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
 
         public event EventHandler<RoutedEventArgs> ImageOpened;
-        public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
 
         /// <summary>A relative URI names a packaged file; an absolute one is downloaded.</summary>
         public Uri UriSource
@@ -114,24 +112,12 @@ namespace System.Windows.Media.Imaging
                 var wc = new WebClient();
                 wc.DownloadDataCompleted += (s, e) =>
                 {
-                    if (e.Error == null)
-                    {
-                        try { SetSource(new MemoryStream(e.Result)); }
-                        catch (Exception ex) { ImageFailed?.Invoke(this, new ExceptionRoutedEventArgs { ErrorException = ex }); return; }
-                        ImageOpened?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
-                    }
-                    else ImageFailed?.Invoke(this, new ExceptionRoutedEventArgs { ErrorException = e.Error });
+                    if (e.Error != null) return;
+                    SetSource(new MemoryStream(e.Result));
+                    ImageOpened?.Invoke(this, new RoutedEventArgs());
                 };
                 wc.DownloadDataAsync(value);
             }
         }
-    }
-}
-
-namespace System.Windows
-{
-    public class ExceptionRoutedEventArgs : RoutedEventArgs
-    {
-        public Exception ErrorException { get; internal set; }
     }
 }

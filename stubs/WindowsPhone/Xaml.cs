@@ -86,9 +86,7 @@ namespace System.Windows.Data
         {
             { "PhoneFontFamilyNormal", "Segoe WP" },
             { "PhoneFontSizeNormal", 20.0 },
-            { "PhoneFontSizeLarge", 32.0 },
             { "PhoneForegroundBrush", new SolidColorBrush(Colors.White) },
-            { "PhoneAccentBrush", new SolidColorBrush(Color.FromArgb(255, 27, 161, 226)) },
             { "PhoneTextNormalStyle", "PhoneTextNormalStyle" },
             { "PhoneTextTitle1Style", "PhoneTextTitle1Style" },
             { "PhoneTextLargeStyle", "PhoneTextLargeStyle" },
