@@ -143,7 +143,6 @@ namespace System.Windows.Controls
         string text = string.Empty;
         public string Text { get { return text; } set { text = value ?? string.Empty; } }
         public Brush Foreground { get; set; }
-        public double FontSize { get; set; } = 20;
         public TextWrapping TextWrapping { get; set; }
     }
 
@@ -280,8 +279,6 @@ namespace System.Windows.Controls
             if (IsEnabled) Click?.Invoke(this, new RoutedEventArgs());
         }
     }
-
-    public class Button : ButtonBase { }
 
     public class HyperlinkButton : ButtonBase
     {
