@@ -3,6 +3,7 @@
 // screen as text. Commands, one a line: show, tap NAME, select LIST N, type BOX TEXT, key BOX CODE,
 // swipe NAME left|right, back, open /Page.xaml?query, wait MS, network on|off, home, return, quit.
 // A message box prints its text and takes the next line (ok/cancel) as the answer.
+// Options: --fresh starts a new phone, --offline starts it with the network off.
 using System;
 using System.IO;
 using System.Linq;
@@ -29,6 +30,7 @@ namespace PhoneHost
                 string answer = Console.ReadLine();
                 return button == MessageBoxButton.OKCancel && answer != null && answer.Trim() == "cancel" ? MessageBoxResult.Cancel : MessageBoxResult.OK;
             };
+            Phone.Network = !args.Contains("--offline");
             Phone.Start(typeof(QUAVERIA.Phone.Phone7Client.App));
             Show();
             string line;
