@@ -48,7 +48,7 @@ namespace Tests
             string uid = AppSettings.Get("UserID", "0"), sid = AppSettings.Get("SessionID", "0");
             Assert.NotEqual("0", uid);
             Assert.Equal("?uid=" + uid + "&sid=" + sid + "&clientversion=1.5.0&platform=wp", App.UrlParameter);
-            Assert.Equal(Enumerable.Range(1, 8).Select(i => new[] { 101, 102, 121, 131, 211, 212, 221, 311 }[i - 1]), Enumerable.Range(1, 8).Select(i => ((HotMag)Phone.Find("hotMag" + i)).MagID));
+            Assert.Equal(new[] { 101, 102, 121, 131, 211, 212, 221, 311 }, Enumerable.Range(1, 8).Select(i => ((HotMag)Phone.Find("hotMag" + i)).MagID));
             Assert.Equal(10, Items("lstNewMag").Count);
             Assert.Equal(211, Ids("lstTopMag").First());
             Assert.Equal(15, Items("lstArticleRead").Count);

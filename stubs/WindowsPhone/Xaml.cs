@@ -186,9 +186,9 @@ namespace System.Windows.Data
             var dict = current as ResourceDictionary;
             if (dict != null)
             {
-                var key = (string)child.Attribute(XName.Get("Key", X)) ?? (string)child.Attribute(XName.Get("Name", X));
-                dict[key] = value;
-                ctx.Scope[key] = value;
+                var name = (string)child.Attribute(XName.Get("Name", X));
+                dict[(string)child.Attribute(XName.Get("Key", X)) ?? name] = value;
+                if (name != null) ctx.Scope[name] = value;
             }
             else if (current is IList) ((IList)current).Add(value);
             else p.SetValue(obj, Convert(value, p.PropertyType));
