@@ -228,20 +228,33 @@ namespace Tests
         {
             PhoneFolder.Fresh();
             LocalServer server = null;
-            server = new LocalServer((target, body) => target.StartsWith("/img/") ? (200, Png(64, 64)) : LocalServer.Text(
-                "<wml><card><DataModule>" + string.Concat(Enumerable.Range(1, 16).Select(i => "<item ID=\"" + i + "\" Url=\"" + server.Url + "/img/" + i + "\"/>")) + "</DataModule></card></wml>"));
+            server = new LocalServer((target, body) => target.StartsWith("/img") ? (200, Png(target.StartsWith("/img2/") ? 32 : 64, 64)) : target.EndsWith("uid=3") ? LocalServer.Text("<html>busy</html>") : LocalServer.Text(
+                "<wml><card><DataModule>" + string.Concat(Enumerable.Range(1, target.EndsWith("uid=2") ? 1 : 16).Select(i => "<item ID=\"" + i + "\" Url=\"" + server.Url + (target.EndsWith("uid=2") ? "/img2/" : "/img/") + i + "\"/>")) + "</DataModule></card></wml>"));
             using (server)
             {
                 var data = new GetData(server.Url);
-                iCompleteEventArgs got = null;
-                data.OnCompleteEvent += (s, e) => got = e;
+                var got = new List<iCompleteEventArgs>();
+                data.OnCompleteEvent += (s, e) => got.Add(e);
                 data.Load("uid=1");
                 Phone.RunUntilIdle();
-                Assert.True(got.Success);
+                Assert.True(got.Single().Success);
                 Assert.Equal(15, data.Data_DataModule.Count);
                 Assert.Equal(15, data.Data_DataModule.Last().ID);
                 Assert.All(data.Data_DataModule, d => Assert.Equal(64, d.Image.PixelWidth));
                 Assert.Contains("/DataService/interface/andrd_getArticleList.jsp?uid=1", server.Requests);
+
+                // A second load while the first batch's images are still coming keeps only its own.
+                data.OnCompleteEvent += (s, e) => { if (got.Count == 2) data.Load("uid=2"); };
+                data.Load("uid=1");
+                Phone.RunUntilIdle();
+                Assert.Null(Phone.ExitReason);
+                Assert.Equal(32, data.Data_DataModule.Single().Image.PixelWidth);
+
+                // A reply that is not the expected XML is reported as a failure.
+                data.Load("uid=3");
+                Phone.RunUntilIdle();
+                Assert.Null(Phone.ExitReason);
+                Assert.False(got.Last().Success);
             }
         }
     }

@@ -51,20 +51,31 @@ namespace Assist.CodeTemplate
                 UrlParameter = "?" + UrlParameter;
             if (Data_DataModule.Count != 0)
                 Data_DataModule.Clear();            
+            // The previous batch's images must not reach the new list.
+            if (ImgsLoader != null)
+                ImgsLoader.Stop();
+            ImgsLoader = null;
             DataStringLoader.Load(InterfaceUrl + UrlParameter,false,3,"Temp");                
         }
         //数据下载
         void DataStringLoader_OnCompleteEvent(object Sender, iCompleteEventArgs e)
         {            
+            XElement DM = null;
             if (e.Success)//数据获取成功
             {
-                // The reply must contain wml, then card, then DataModule; if any level is missing
-                // the next Element call is made on null and throws.
-                XDocument xDoc = XDocument.Parse(e.StrContent);
-                var W = xDoc.Element("wml");
-                var C = W.Element("card");
-                BindData(C.Element("DataModule"));//绑定数据
+                // The reply must contain wml, then card, then DataModule; a reply that is not XML
+                // or misses a level is reported as a failure.
+                try
+                {
+                    XDocument xDoc = XDocument.Parse(e.StrContent);
+                    var W = xDoc.Element("wml");
+                    var C = W.Element("card");
+                    DM = C.Element("DataModule");
+                }
+                catch (Exception) { }
             }
+            if (DM != null)
+                BindData(DM);//绑定数据
             else//故障处理
                 Event_OnCompleteEvent(false);               
         }
@@ -75,10 +86,8 @@ namespace Assist.CodeTemplate
             // parse.
             int EndInt = TopCount;
             ImgsLoader = new ImagesLoader();//图片下载对象
-            foreach (var q in XE.Nodes())
+            foreach (var q in XE.Elements())
             {
-                // Assumes every child node is an element; a text or comment node makes this cast
-                // throw outside the try block.
                 var e = (XElement)q;
                 DataModule DI = new DataModule();
                 try
@@ -111,6 +120,8 @@ namespace Assist.CodeTemplate
         void ImgsLoader_OnCompleteEvent(object Sender, Assist.Event.iCompleteEventArgs e)
         {
             Assist.Net.ImagesLoader IL = (Assist.Net.ImagesLoader)Sender;
+            if (IL != ImgsLoader)
+                return;
             // Copies images by position, so the loader's list is taken to be in the same order as
             // Data_DataModule.
             for (int i = 0; i < IL.ImgSourceList.Count; i++)
