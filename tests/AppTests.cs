@@ -81,6 +81,11 @@ namespace Tests
             Assert.Equal(10, Items("lstNewMag").Count);
             Assert.Equal(15, Items("lstArticleRead").Count);
             Assert.Equal(101, ((HotMag)Phone.Find("hotMag1")).MagID);
+
+            // A magazine never opened before fails to load: one message, one step back.
+            Phone.Tap("hotMag1");
+            Assert.Single(Phone.Messages, "获取杂志失败，请检查网络");
+            Assert.IsType<MainPage>(Phone.Page);
         }
 
         [Fact]
@@ -164,6 +169,12 @@ namespace Tests
             Assert.IsType<Reader>(Phone.Page);
             Assert.Matches("&platform=wp&vmagid=101&detail=00000065-0000-0000-0000-000000000001,\\d+;\n", ServerLog);
             Assert.Matches("detail=wp_magadshow1,101,0,\\d+;:" + App.uid, ServerLog);
+
+            // Opened at an article that has an ad ahead of it, the next page is the one after it.
+            Phone.Open("/ReadArticleOnline.xaml?MagID=101&PageIndex=1");
+            Assert.Equal("订阅热线4001234567，详情见网站。", Article);
+            Phone.Swipe("stpContent", "left");
+            Assert.NotNull(Phone.Find("3"));
         }
 
         [Fact]
@@ -186,7 +197,7 @@ namespace Tests
             Phone.Swipe("stpContent", "left");
             Phone.Swipe("stpContent", "left");
             HotSpot("h6");
-            Assert.Equal("http://ads.magazine.example/inner", ((WebBrowser)Phone.Find("myWeb")).Source.ToString());
+            Assert.Equal("http://ads.magazine.example/inner?from=ad&id=6", ((WebBrowser)Phone.Find("myWeb")).Source.ToString());
             Phone.Back();
             Assert.Equal(Visibility.Visible, ((Grid)Phone.Find("ADBox")).Visibility);
             Assert.NotNull(Phone.Find("3"));
@@ -196,6 +207,14 @@ namespace Tests
             Phone.Activate();
             HotSpot("h5");
             Assert.Equal("audio: http://media.magazine.example/spring.mp3", Phone.Reports.Last());
+
+            // Back from the in-app page with the ads out of reach, the saved page still shows.
+            foreach (var i in Enumerable.Range(0, 3)) Phone.Swipe("stpContent", "right");
+            HotSpot("h6");
+            IsolatedStorageFile.GetUserStoreForApplication().DeleteFile(Assist.Net.URL.UrlToMD5FileName("Temp", App.InterfaceUrlRoot + "/DataService/interface/ad/getadlist.jsp?platform=5&type=0&vmagid=101"));
+            Phone.Network = false;
+            Phone.Back();
+            Assert.Equal("本季值得入手的十件单品。", Article);
         }
 
         static string PhoneApplicationFrameSource() { return ((PhoneApplicationFrame)Phone.App.RootVisual).CurrentSource.OriginalString; }

@@ -97,6 +97,15 @@ namespace Tests
             Phone.RunUntilIdle();
             Assert.Contains("/vivalog/interface/log.jsp detail=wp_magadshow5,101,1,2;6,101,3,1;:42", bodies);
             Assert.Contains("/vivalog/interface/log.jsp detail=wp_magadhit5,101,h1:42", bodies);
+
+            // Ads shown after an upload are kept for the next one.
+            log.LogStart(7, 2);
+            log.LogStart(8, 4);
+            log.SaveStatus();
+            Assert.Equal(2, RuntimeStatus.Get<Dictionary<string, int>>(RuntimeStatus.Key_ADLog, null).Count);
+            log.UploadADShowInfo(101);
+            Phone.RunUntilIdle();
+            Assert.Contains("/vivalog/interface/log.jsp detail=wp_magadshow7,101,2,1;8,101,4,1;:42", bodies);
         }
 
         [Fact]
@@ -139,8 +148,11 @@ namespace Tests
                 "</ranging><channellist><channel channelid=\"1\" caption=\"A\"><brandlist><brand caption=\"x\"/><brand caption=\"y\"/><brand caption=\"z\"/><brand caption=\"w\"/></brandlist></channel>" +
                 "<channel channelid=\"2\" caption=\"B\"><brandlist/></channel></channellist></homepage>"));
             var index = new getIndex(server.Url, "?uid=1&sid=1");
+            var reports = new List<bool>();
+            index.OnCompleteEvent += (s, e) => reports.Add(e.Success);
             index.loadData(false);
             Phone.RunUntilIdle();
+            Assert.Equal(new[] { true }, reports);
             Assert.Equal(8, index.refiningList.Count);
             Assert.Equal(10, index.newmagList.Count);
             Assert.Equal(10, index.TopMagList.Count);
@@ -208,6 +220,11 @@ namespace Tests
             Assert.Contains(server.Requests, r => r.Contains("brandid=11&pageindex=40&pagesize=20"));
             Assert.Contains(server.Requests, r => r.Contains("pageindex=20&pagesize=20&keyword=%E6%98%A5+%E5%AD%A3&type=2"));
             Assert.Single(maglist.MagModelList);
+
+            bool success = true;
+            maglist.OnCompleteEvent += (s, e) => success = e.Success;
+            maglist.BindToList(false, "<wml><card><maglist magcount=\"0\"/></card></wml>");
+            Assert.False(success);
         }
 
         [Fact]
@@ -225,6 +242,29 @@ namespace Tests
         }
 
         [Fact]
+        public void LoadersReportAReplyThatIsNotTheirXmlAsAFailure()
+        {
+            PhoneFolder.Fresh();
+            using var server = new LocalServer((target, body) => LocalServer.Text("<html>busy</html>"));
+            var reports = new List<string>();
+            var login = new Login(server.Url, "1.5.0", "1.5.0");
+            login.OnCompleteEvent += (s, e) => reports.Add("login " + e.Success);
+            login.UserLogin();
+            var index = new getIndex(server.Url, "?uid=1&sid=1");
+            index.OnCompleteEvent += (s, e) => reports.Add("index " + e.Success);
+            index.loadData(false);
+            var view = new GetView(server.Url, "?uid=1");
+            view.OnCompleteEvent += (s, e) => reports.Add("view " + e.Success);
+            view.Get(101);
+            var maglist = new GetMaglist(server.Url, "?uid=1&sid=1");
+            maglist.OnCompleteEvent += (s, e) => reports.Add("maglist " + e.Success);
+            maglist.Load(11, 0, 20);
+            Phone.RunUntilIdle();
+            Assert.Null(Phone.ExitReason);
+            Assert.Equal(new[] { "index False", "login False", "maglist False", "view False" }, reports.OrderBy(r => r));
+        }
+
+        [Fact]
         public void HotMagsLoadsFromXamlAndFillsItsEightCells()
         {
             PhoneFolder.Fresh();
@@ -238,6 +278,12 @@ namespace Tests
                 Assert.Equal(i, cell.MagID);
                 Assert.Equal("Name" + i, ((TextBlock)cell.FindName("txtMagName")).Text);
             }
+            var taps = new List<int>();
+            hot.OnTouchClickEvent += id => taps.Add(id);
+            hot.Bind(list);
+            Phone.RunUntilIdle();
+            Phone.Tap(hot.FindName("hotMag2"));
+            Assert.Equal(new[] { 2 }, taps);
             Assert.NotNull(new MAGAD().FindName("ADTextContent"));
         }
 

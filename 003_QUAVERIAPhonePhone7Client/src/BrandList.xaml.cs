@@ -49,9 +49,8 @@ namespace QUAVERIA.Phone.Phone7Client
             // Clearing the selection lets the same brand be tapped again after returning; the -1
             // raises this handler again with no added items, which the guard above ignores.
             this.lstBrand.SelectedIndex = -1;
-            // The names go into the query unescaped, so a name holding '&' or '=' splits into
-            // extra query keys.
-            base.NavigationService.Navigate(new Uri("/MagList.xaml?BrandID=" + BrandID + "&ChannelName=" + this.ChannelName + "&BrandName=" + brandItem.BrandName, UriKind.Relative));
+            // The names are escaped, so a name holding '&' or '=' arrives whole.
+            base.NavigationService.Navigate(new Uri("/MagList.xaml?BrandID=" + BrandID + "&ChannelName=" + Uri.EscapeDataString(this.ChannelName) + "&BrandName=" + Uri.EscapeDataString(brandItem.BrandName), UriKind.Relative));
         }
     }
 }

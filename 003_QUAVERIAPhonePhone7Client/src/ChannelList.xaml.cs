@@ -17,7 +17,7 @@ namespace QUAVERIA.Phone.Phone7Client
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
         {
-            // The wait indicator stays up until a successful load. On failure End is never called.
+            // The wait indicator stays up until the load ends, with or without success.
             this.Ctrl_ProcessWait.Begin();
             getIndex objGetIndex = new getIndex(App.InterfaceUrlRoot, App.UrlParameter);
             objGetIndex.OnCompleteEvent += new Assist.Event.CompleteEventHander(objGetIndex_OnCompleteEvent);
@@ -26,11 +26,16 @@ namespace QUAVERIA.Phone.Phone7Client
 
         private void objGetIndex_OnCompleteEvent(object Sender, Assist.Event.iCompleteEventArgs e)
         {
-            // On failure the list is left unbound and the indicator keeps showing.
+            // On failure the list is left unbound and the user is told.
             if (e.Success)
             {
                 this.lstNode.DataContext = (Sender as getIndex).NodeList;
                 this.Ctrl_ProcessWait.End();
+            }
+            else
+            {
+                this.Ctrl_ProcessWait.End();
+                MessageBox.Show("获取杂志分类失败，请检查网络");
             }
         }
 
@@ -44,9 +49,8 @@ namespace QUAVERIA.Phone.Phone7Client
                 // Cleared before navigating so that returning to this page can reselect the same
                 // channel. The resulting SelectionChanged has no added items and is skipped.
                 lstNode.SelectedIndex = -1;
-                // NodeName goes into the query string as is, so BrandList reads whatever text the
-                // channel name holds.
-                base.NavigationService.Navigate(new Uri("/BrandList.xaml?NodeID=" + intNodeID + "&ChannelName=" + mm.NodeName, UriKind.Relative));
+                // NodeName is escaped, so BrandList reads whatever text the channel name holds.
+                base.NavigationService.Navigate(new Uri("/BrandList.xaml?NodeID=" + intNodeID + "&ChannelName=" + Uri.EscapeDataString(mm.NodeName), UriKind.Relative));
             }
         }
     }

@@ -123,7 +123,8 @@ namespace QUAVERIA.Phone.Phone7Client
                 // When state was restored, PageIndex already holds a list position saved on
                 // leaving, so the page is rebound now. On a fresh open PageIndex still holds an
                 // article index and BindContent already ran before the ads arrived, so it is only
-                // remapped to the list position that now includes ad pages.
+                // remapped to the list position of that article's own entry, past any ad page
+                // inserted ahead of it.
                 if (RuntimeStatus.ContainsKey(RuntimeStatus.Key_MagID) || RuntimeStatus.ContainsKey(RuntimeStatus.Key_ReaderBackPageIndex_ + this.MagID))
                 {
                     BindContent();
@@ -132,7 +133,7 @@ namespace QUAVERIA.Phone.Phone7Client
                 {
                     for (int i = 0; i < lstPageIndex.Count; i++)
                     {
-                        if (lstPageIndex[i][0] == PageIndex)
+                        if (lstPageIndex[i][0] == PageIndex && lstPageIndex[i][1] == -2)
                         {
                             PageIndex = i;
                             break;
@@ -140,6 +141,11 @@ namespace QUAVERIA.Phone.Phone7Client
                     }
                 }
                 #endregion
+            }
+            // Without ads a restored page is bound all the same.
+            else if (RuntimeStatus.ContainsKey(RuntimeStatus.Key_MagID) || RuntimeStatus.ContainsKey(RuntimeStatus.Key_ReaderBackPageIndex_ + this.MagID))
+            {
+                BindContent();
             }
         }
 

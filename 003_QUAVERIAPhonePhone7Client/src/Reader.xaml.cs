@@ -108,9 +108,10 @@ namespace QUAVERIA.Phone.Phone7Client
                 this.LastTask = 2;
                 if (MagID == 0)
                 {
-                    // A MagID of 0 counts as a failure, which shows the error and goes back. The
-                    // fetches below are still issued afterwards.
+                    // A MagID of 0 counts as a failure, which shows the error and goes back; nothing
+                    // is fetched.
                     this.ComplateOnce(false);
+                    return;
                 }
                 objGetView.Get(MagID);
                 this.MagCoverImg.DataContext = objGetView.MagInfo;
@@ -153,6 +154,9 @@ namespace QUAVERIA.Phone.Phone7Client
         /// </summary>
         private void ComplateOnce(bool Success)
         {
+            // Once the page is restored or a failure has been shown, later completions do nothing.
+            if (this.LastTask <= 0)
+                return;
             if (Success)
             {
                 LastTask--;
@@ -163,7 +167,7 @@ namespace QUAVERIA.Phone.Phone7Client
                     this.PivMag.Opacity = 1;
                     this.PivMag.IsEnabled = true;
                     this.PivMag.Title = objVmag.VMagazine.MagName;
-                    // Clamped to 0 so that an extra completion cannot push the count negative.
+                    // Clamped to 0 so that an extra completion is ignored.
                     this.LastTask = 0;
                     this.ApplicationBar.IsVisible = true;
                     if (IsBufferMag)
@@ -175,6 +179,7 @@ namespace QUAVERIA.Phone.Phone7Client
             }
             else
             {
+                this.LastTask = 0;
                 MessageBox.Show("获取杂志失败，请检查网络");
                 this.NavigationService.GoBack();
             }

@@ -64,8 +64,13 @@ namespace QUAVERIA.Phone.Phone7Client
 					this.CurrentPageIndex = 1;
 					this.PageCount = 1;
 				}
-				// m_keywold may be empty here, and PageBing then returns without loading.
-				this.PageBing( this.CurrentPageIndex, this.m_keywold, this.m_QueryType );
+				// m_keywold may be empty here, and PageBing then returns without loading. Type 3
+				// only shows the tag list, so it runs no search; the search buttons follow the
+				// restored text as they do when it is typed.
+				if (this.m_QueryType != 3)
+					this.PageBing( this.CurrentPageIndex, this.m_keywold, this.m_QueryType );
+				else
+					this.txtSearchKey_TextChanged(this.txtSearchKey, null);
 			} else {
 				l.Load(false, null);
 			}

@@ -54,12 +54,13 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
             {
                 spBody.Children.Clear();
                 ContentText = e.Split('\n');
+                string[] BindText = ContentText;
                 int MaxCharCount = 650;
                 // The chunks are added in a later dispatcher pass, so this method returns before
-                // the panel is filled.
+                // the panel is filled; a pass whose text has since been replaced adds nothing.
                 this.Dispatcher.BeginInvoke(() =>
                  {
-                     if (ContentText.Length > 0)
+                     if (ContentText == BindText && ContentText.Length > 0)
                      {
                          // The loop stops early if BindTexting is cleared while the chunks are
                          // being added.

@@ -39,8 +39,8 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
 
                     hotMag = this.FindName("hotMag" + i.ToString()) as HotMag;
                     hotMag.Bind(refiningList[i - 1]);
-                    // Each Bind call adds another handler to the same cell, so binding again makes
-                    // one tap raise the click more than once.
+                    // The handler is taken off first, so binding again leaves one handler per cell.
+                    hotMag.OnTouchClickEvent -= new HotMag.TouchClickEvent(objHotMag_OnTouchClickEvent);
                     hotMag.OnTouchClickEvent += new HotMag.TouchClickEvent(objHotMag_OnTouchClickEvent);
                 }
             });

@@ -116,8 +116,8 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
                         ADTextContent.Width = 460;
                         ADTextContent.Text = nowad[0].Content;
                     }
-                    // bit_ImageOpened reads this field, so a page turn before the image opens
-                    // makes the older image build hotspots for the newer ad.
+                    // bit_ImageOpened reads this field; an older image that opens after a page turn
+                    // is no longer on the canvas and is ignored there.
                     RequestADid = adid;
                 }
             }
@@ -143,6 +143,8 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
             // The image is scaled to 460 wide, so the canvas height keeps the aspect ratio:
             // 920x1280 pixels gives 1280 * 0.5 = 640.
             BitmapImage img = sender as BitmapImage;
+            if (!adCanvas.Children.OfType<Image>().Any(i => i.Source == img))
+                return;
             imgWidth = Convert.ToInt32(img.PixelWidth);
             imgHight = Convert.ToInt32(img.PixelHeight);
             adCanvas.SetValue(HeightProperty, (double)(imgHight * (460.00f / imgWidth)));
@@ -324,7 +326,8 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
             objADlog.SentClickAD(ADInfo.ADid, MagID, ADInfo.Itemid);
             try
             {
-                // Any parse or launcher error in the cases below is swallowed by the empty catch.
+                // Any parse or launcher error in the cases below ends in the catch, which tells the
+                // user that nothing could be opened.
                 switch (int.Parse(ADInfo.ItemType))
                 {
                     case 0:
@@ -350,8 +353,8 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
                                 }
                             }
                         }
-                        // With no ':' in the content, IDandPageIndex[1] throws here and the empty
-                        // catch absorbs it.
+                        // With no ':' in the content, IDandPageIndex[1] throws here and the catch
+                        // reports it.
                         Assist.Debug.TraceFormat("开始杂志杂志,杂志ID={0}，第{1}页", IDandPageIndex[0], IDandPageIndex[1]);
                         break;
                     case 1:
@@ -391,13 +394,14 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
                         Assist.Debug.TraceFormat("广告打开音乐，Mp3 URL={0}", media.Source);
                         break;
                     case 5:
-                        nav.Navigate(new Uri(@"/ADInternalUrl.xaml?ADInternalUrl=" + ADInfo.ItemContent, UriKind.Relative));
+                        nav.Navigate(new Uri(@"/ADInternalUrl.xaml?ADInternalUrl=" + Uri.EscapeDataString(ADInfo.ItemContent), UriKind.Relative));
                         Assist.Debug.TraceFormat("广告打开网页，URL={0}", ADInfo.ItemContent);
                         break;
                 }
             }
             catch
             {
+                MessageBox.Show("打开失败");
             }
         }
 

@@ -200,14 +200,14 @@ namespace QUAVERIA.Phone.BLLib.Data
 
                 sbPostClcikData.Append(":"+_uid);
 
-                // Nothing is posted when no entry qualified, but the table is still dropped after
+                // Nothing is posted when no entry qualified, but the table is still emptied after
                 // the attempt.
                 if (hasData)
                 {
                     creq.Post(sbPostClcikData.ToString());
                 }
                 //清除数据
-                ADShowTimeDic = null;
+                ADShowTimeDic = new Dictionary<string, int>();
             }
         }
     }

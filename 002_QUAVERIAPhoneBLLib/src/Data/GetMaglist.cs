@@ -72,8 +72,19 @@ namespace QUAVERIA.Phone.BLLib.Data
 
         public override void BindToList(bool IsSuccess,string BindList)
         {
-            XDocument XDoc = XDocument.Parse(BindList);
-            XElement XE = XDoc.Element("wml").Element("card").Element("maglist");
+            XElement XE = null;
+            try
+            {
+                XDocument XDoc = XDocument.Parse(BindList);
+                XE = XDoc.Element("wml").Element("card").Element("maglist");
+            }
+            catch (Exception) { }
+            // Content that is not XML or lacks wml/card/maglist is reported as a failure.
+            if (XE == null)
+            {
+                SendEvent_OnCompleteEvent(false, 0);
+                return;
+            }
             int MagCount =Convert.ToInt32(XE.Attribute("magcount").Value);//当前杂志总数
 
             //绑定数据
@@ -93,8 +104,7 @@ namespace QUAVERIA.Phone.BLLib.Data
             // Pages are rounded up: 45 magazines at 20 per page gives 3 pages; a page size of zero
             // would divide by zero.
             oArgs.SetDicContent("PageCount", (int)Math.Ceiling(Convert.ToDouble(MagCount) / m_MagListPageRowCount));
-            // Success is always reported as true here regardless of IsSuccess.
-            oArgs.Success = true;
+            oArgs.Success = Success;
             Event_OnCompleteEvent(oArgs);
         }
 

@@ -84,17 +84,23 @@ namespace QUAVERIA.Phone.BLLib.Data
         /// <param name="e"></param>
         private void loader_OnCompleteEvent(object Sender, iCompleteEventArgs e)
         {
-            // The loader is dropped after one response, so each Get call creates a fresh loader
-            // and a second Get before completion replaces the field.
-            loader.OnCompleteEvent-=new CompleteEventHander(loader_OnCompleteEvent);
+            // Each Get call creates a fresh loader; the handler is taken off the loader that
+            // answered, so a second Get before completion still gets its own answer.
+            ((StringLoader)Sender).OnCompleteEvent-=new CompleteEventHander(loader_OnCompleteEvent);
             loader = null;
+            XElement XE = null;
             if (e.Success)//数据正常获得
             {
-                XDocument XDoc = XDocument.Parse(e.StrContent);
-                // Parse throws if the content is not XML or lacks wml/card, and the exception
-                // escapes this handler without raising OnCompleteEvent.
-                XElement XE=XDoc.Element("wml").Element("card");
-
+                // Content that is not XML or lacks wml/card is reported like a failed download.
+                try
+                {
+                    XDocument XDoc = XDocument.Parse(e.StrContent);
+                    XE=XDoc.Element("wml").Element("card");
+                }
+                catch (Exception) { }
+            }
+            if (XE != null)
+            {
                 // Only result "0" counts as found; any other value is reported as a missing or
                 // offline magazine.
                 if (XE.Attribute("result").Value == "0")//成功取得数据
@@ -123,7 +129,7 @@ namespace QUAVERIA.Phone.BLLib.Data
         ImageLoader ImgLoader;
         private void ImgLoader_OnCompleteEvent(object Sender, iCompleteEventArgs e)
         {
-            ImgLoader.OnCompleteEvent -= new CompleteEventHander(ImgLoader_OnCompleteEvent);
+            ((ImageLoader)Sender).OnCompleteEvent -= new CompleteEventHander(ImgLoader_OnCompleteEvent);
 
             if (e.Success)
                 MagInfo.MagCover = e.ObjContent as System.Windows.Media.Imaging.BitmapImage;
@@ -169,11 +175,11 @@ namespace QUAVERIA.Phone.BLLib.Data
         /// <param name="e"></param>
         private void BindRelative(XElement e)
         {
-            // Cleared before refilling, so covers from an earlier call's image loader may index
-            // into the new list.
+            // Cleared before refilling; covers from an earlier call's image loader are ignored
+            // once this loader replaces it.
             RelativeMagList.Clear();
 
-            ImagesLoader objImgsLodaer = new ImagesLoader();
+            objImgsLodaer = new ImagesLoader();
             objImgsLodaer.OnCompleteEvent += new CompleteEventHander(ObjImagesLoader_OnCompleteEvent);
 
             foreach (XNode xNode in e.Nodes())
@@ -197,9 +203,12 @@ namespace QUAVERIA.Phone.BLLib.Data
             objImgsLodaer.BeginLoad("/Temp");
         }
 
+        ImagesLoader objImgsLodaer;
         private void ObjImagesLoader_OnCompleteEvent(object Sender, iCompleteEventArgs e)
         {
             ImagesLoader objImgLoader = Sender as ImagesLoader;
+            if (objImgLoader != objImgsLodaer)
+                return;
 
             // Covers map to magazines by position, which holds only while the list order matches
             // the order tasks were added.

@@ -47,10 +47,11 @@ namespace QUAVERIA.Phone.BLLib.Data
             UserID = AppSettings.Get<string>(AppSettingKey_UserID,"0");
             SessionID = AppSettings.Get<string>(AppSettingKey_SessionID,"0");
 
-            // The uid is appended to the shared URL field, so a second call on the same instance
-            // appends it again.
+            // The uid is appended to a copy of the URL, so a second call on the same instance
+            // does not append it again.
+            string LoginUrl = InterfaceLoginUrl;
             if(UserID != "0")
-                InterfaceLoginUrl += "&uid="+  UserID;
+                LoginUrl += "&uid="+  UserID;
 
             StringLoader objStringLoader = new StringLoader();
             objStringLoader.OnCompleteEvent +=new CompleteEventHander(objStringLoader_OnCompleteEvent);
@@ -59,10 +60,10 @@ namespace QUAVERIA.Phone.BLLib.Data
             // away with the stored ids.
             if (NetworkStatus.HasNetwork)
             {
-                Debug.TraceFormat("登录接口地址是:{0}", InterfaceLoginUrl);
+                Debug.TraceFormat("登录接口地址是:{0}", LoginUrl);
                 // The trailing null means no session parameter is attached, since this call is
                 // what obtains the sid.
-                objStringLoader.Load(InterfaceLoginUrl, false, 3, "Temp", null);
+                objStringLoader.Load(LoginUrl, false, 3, "Temp", null);
             }
             else
             {
@@ -80,11 +81,12 @@ namespace QUAVERIA.Phone.BLLib.Data
             Debug.TraceFormat("已经取得登录数据,是否成功{0}",e.Success);
             if (e.Success)
             {
-                XDocument xLogin = XDocument.Parse(e.StrContent);
+                XDocument xLogin = null;
+                try { xLogin = XDocument.Parse(e.StrContent); } catch (Exception) { }
 
-                // A reply without a login root counts as a failure and leaves the previously
-                // stored ids untouched.
-                XElement xeLogin = xLogin.Element("login");
+                // A reply that is not XML or has no login root counts as a failure and leaves the
+                // previously stored ids untouched.
+                XElement xeLogin = xLogin == null ? null : xLogin.Element("login");
                 if (xeLogin != null)
                 {
                     //输出参数到全局

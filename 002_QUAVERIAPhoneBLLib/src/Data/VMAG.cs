@@ -138,12 +138,11 @@ namespace QUAVERIA.Phone.BLLib.Data
         {
             // The first page image must load before completion is reported, so success means both
             // the XML and the cover page loaded.
-            if (e.Success && XMLStringBindToObject(e.StrContent))
+            // A magazine without article pages counts as a failure, since there is no first page.
+            if (e.Success && XMLStringBindToObject(e.StrContent) && VMagazine.Articles.Count > 0)
             {
                 ImageLoader objImgLoader = new ImageLoader();
                 objImgLoader.OnCompleteEvent += new CompleteEventHander(objImgLoader_OnCompleteEvent);
-                // Throws if the article list parsed empty, because index 0 is read without a count
-                // check.
                 objImgLoader.Load(VMagazine.Articles[0].ArticlePicFullURL, 0, 3,"Mag/"+_MagID);
             }
             else
@@ -226,9 +225,9 @@ namespace QUAVERIA.Phone.BLLib.Data
                     // Tel tags are removed but their text is kept; URL blocks are removed with
                     // their text.
                     txtDesc = txtDesc.Replace("[Tel]", null).Replace("[/Tel]", null);
-                    // The pattern is greedy, so everything from the first [URL] to the last [/URL]
-                    // is removed, including text between separate blocks.
-                    txtDesc = Regex.Replace(txtDesc, @"\[URL\].*\[\/URL\]", string.Empty); ////对[URL]进行正则匹配条文替换
+                    // The pattern is lazy, so each block ends at its own [/URL] and text between
+                    // separate blocks is kept.
+                    txtDesc = Regex.Replace(txtDesc, @"\[URL\].*?\[\/URL\]", string.Empty); ////对[URL]进行正则匹配条文替换
                     _Article.ArticleContnet = txtDesc;
                     _Article.ImgSource = _defaultArticleImage;
                     this.VMagazine.Articles.Add(_Article);
@@ -325,12 +324,9 @@ namespace QUAVERIA.Phone.BLLib.Data
         {
             if (Success)
             {
-                // Percent is based on the finished task's page index, not a count of loaded pages;
-                // with 11 pages, index 5 gives ceil(5/10*100) = 50. A magazine with one page
-                // divides by zero.
-                int percent = (int)Math.Ceiling((float)Index / (float)(VMagazine.Articles.Count - 1) * 100);
-                // Page index is used, so after a wrap-around start the last page reports 100% and
-                // stops the timer before the wrapped pages load.
+                // Percent is the share of pages finished so far, whatever the start page; with 10
+                // pages, the fifth finished gives 50, and only the last gives 100.
+                int percent = Sender.ImgSourceList.Count * 100 / VMagazine.Articles.Count;
                 if (percent == 100)
                 {
                     DownloadTimer.Stop();
@@ -338,8 +334,9 @@ namespace QUAVERIA.Phone.BLLib.Data
                 Event_OnLoadArticlePercent(percent);
             }
             // Cancelling is only noticed when the next image finishes, so one more download may
-            // complete after BreakBufferingImage.
-            if (!AllowBufferingImage)
+            // complete after BreakBufferingImage. The stopped timer marks the cancel too, as a
+            // later BufferImage sets AllowBufferingImage again.
+            if (!AllowBufferingImage || !DownloadTimer.IsEnabled)
             {
                 Sender.Stop();
                 DownloadTimer.Stop();

@@ -25,10 +25,12 @@ namespace QUAVERIA.Phone.BLLib.Data
 
         /// <summary>
         /// Each part that finishes lowers the counter and the event fires only once it reaches
-        /// zero; any failure forces it to zero at once.
+        /// zero; any failure forces it to zero at once. Reports after that are ignored.
         /// </summary>
         private void CallOnComplate(bool _Success)
         {
+            if (LoadingEventLevel <= 0)
+                return;
             LoadingEventLevel--;
 
             if (!_Success)
@@ -64,8 +66,8 @@ namespace QUAVERIA.Phone.BLLib.Data
 
         public void loadData(bool LocalFirst)
         {
-            // Two parts are awaited, but the bind block below and both image loaders report too,
-            // so the event can fire more than once.
+            // The two reports of the bind block are awaited; the image loaders report later and
+            // are ignored, so the event fires once, as soon as the lists are bound.
             LoadingEventLevel = 2;
             StringLoader objLoader = new StringLoader();
             objLoader.OnCompleteEvent += new CompleteEventHander(objLoader_OnCompleteEvent);
@@ -77,10 +79,19 @@ namespace QUAVERIA.Phone.BLLib.Data
 
         private void objLoader_OnCompleteEvent(object Sender, iCompleteEventArgs e)
         {
+            XElement MainMag = null;
             if (e.Success)
             {
-                XDocument xdocIndex = XDocument.Parse(e.StrContent);
-                XElement MainMag = xdocIndex.Element("homepage");
+                try
+                {
+                    XDocument xdocIndex = XDocument.Parse(e.StrContent);
+                    MainMag = xdocIndex.Element("homepage");
+                }
+                catch (System.Exception) { }
+            }
+            // A reply that is not XML or has no homepage is reported as a failure.
+            if (MainMag != null)
+            {
 
                 //Bind data to views
                 Deployment.Current.Dispatcher.BeginInvoke(delegate
@@ -96,7 +107,7 @@ namespace QUAVERIA.Phone.BLLib.Data
             }
             else
             {
-                CallOnComplate(e.Success);
+                CallOnComplate(false);
             }
         }
 
