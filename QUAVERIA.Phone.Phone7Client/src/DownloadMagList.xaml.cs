@@ -24,15 +24,15 @@ namespace QUAVERIA.Phone.Phone7Client
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
         {
-            MagDownloadList acc = new MagDownloadList();
+            MagDownloadList objMagDownloadList = new MagDownloadList();
             // The handler is attached before GetList so a completion raised during the call is not
             // missed.
-            acc.OnCompleteEvent += new CompleteEventHander(objMagCollect_OnCompleteEvent);
+            objMagDownloadList.OnCompleteEvent += new CompleteEventHander(objMagDownloadList_OnCompleteEvent);
             // Requests at most 50 downloaded magazines.
-            acc.GetList(50);
+            objMagDownloadList.GetList(50);
             // The page keeps the loader's collection, so items it fills later appear in the list
             // and the empty check in the handler sees them.
-            MagDownloadList = acc.DataList;
+            MagDownloadList = objMagDownloadList.DataList;
             lstMagCollect.DataContext = MagDownloadList;
         }
 
@@ -50,7 +50,7 @@ namespace QUAVERIA.Phone.Phone7Client
             }
         }
 
-        private void objMagCollect_OnCompleteEvent(object Sender, iCompleteEventArgs e)
+        private void objMagDownloadList_OnCompleteEvent(object Sender, iCompleteEventArgs e)
         {
             MagDownloadList mdl = Sender as MagDownloadList;
             CheckCount(mdl.DataList);
@@ -71,10 +71,10 @@ namespace QUAVERIA.Phone.Phone7Client
         private void ContextMenu_Del_Click(object sender, RoutedEventArgs e)
         {
             Magazine MagItem=(sender as Microsoft.Phone.Controls.MenuItem).DataContext as Magazine;
-            MagDownloadList acc = new MagDownloadList();
+            MagDownloadList objMagDownloadList = new MagDownloadList();
             // Remove returns the item's position, which is assumed to match its index in the list
             // shown here.
-            int Index = acc.Remove(MagItem.MagID);
+            int Index = objMagDownloadList.Remove(MagItem.MagID);
             MagDownloadList.RemoveAt(Index);
             lstMagCollect.ItemsSource = MagDownloadList;
             // Shows the empty-list tip once the last magazine is deleted.

@@ -73,14 +73,14 @@ namespace QUAVERIA.Phone.Phone7Client
 
         private void lstBrand_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            var label = FindChildOfType<ScrollViewer>(lstBrand);
-            if (label == null)
+            var scrollViewer = FindChildOfType<ScrollViewer>(lstBrand);
+            if (scrollViewer == null)
             {
                 // Throws whenever the list template contains no ScrollViewer.
                 throw new InvalidOperationException("erro");
             }
-            double offset = label.VerticalOffset;
-            double extent = label.ScrollableHeight;
+            double offset = scrollViewer.VerticalOffset;
+            double extent = scrollViewer.ScrollableHeight;
 
         }
 

@@ -54,34 +54,34 @@ namespace QUAVERIA.Phone.Phone7Client
             if (e.Success)
             {
                 Debug.Trace("登录成功");
-                BLLib.Data.Login objNDL = Sender as BLLib.Data.Login;
-                if (objNDL.isUpdateInfo)
+                BLLib.Data.Login objLogin = Sender as BLLib.Data.Login;
+                if (objLogin.isUpdateInfo)
                 {
                     // UpdateType 0 lets the user decline the store page; UpdateType 1 shows the
                     // message with only OK and then always opens the store page.
-                    if (objNDL.UpdateType == 0)
+                    if (objLogin.UpdateType == 0)
                     {
-                        if (MessageBox.Show(objNDL.UpdateMsg, "发现新版本", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+                        if (MessageBox.Show(objLogin.UpdateMsg, "发现新版本", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                         {
                             var marketplaceDetailTask = new MarketplaceDetailTask();
                             //将ContentType属性设为Application
                             marketplaceDetailTask.ContentType =
                             MarketplaceContentType.Applications;
                             // 将要显示的应用程序产品ID赋给ContentIdentifier属性  
-                            marketplaceDetailTask.ContentIdentifier =objNDL.ContentIdentifier;
+                            marketplaceDetailTask.ContentIdentifier =objLogin.ContentIdentifier;
                             marketplaceDetailTask.Show();
 
                         }
                     }
-                    else if (objNDL.UpdateType == 1)
+                    else if (objLogin.UpdateType == 1)
                     {
-                        MessageBox.Show(objNDL.UpdateMsg, "发现最新版本", MessageBoxButton.OK);
+                        MessageBox.Show(objLogin.UpdateMsg, "发现最新版本", MessageBoxButton.OK);
                         var marketplaceDetailTask = new MarketplaceDetailTask();
                         //将ContentType属性设为Application
                         marketplaceDetailTask.ContentType =
                         MarketplaceContentType.Applications;
                         // 将要显示的应用程序产品ID赋给ContentIdentifier属性  
-                        marketplaceDetailTask.ContentIdentifier = objNDL.ContentIdentifier;
+                        marketplaceDetailTask.ContentIdentifier = objLogin.ContentIdentifier;
                         marketplaceDetailTask.Show();              
                     }
                 }

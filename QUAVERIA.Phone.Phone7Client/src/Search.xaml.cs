@@ -47,15 +47,15 @@ namespace QUAVERIA.Phone.Phone7Client
 			(base.ApplicationBar.Buttons[1] as Microsoft.Phone.Shell.ApplicationBarIconButton).IsEnabled = false;
 			(base.ApplicationBar.Buttons[2] as Microsoft.Phone.Shell.ApplicationBarIconButton).IsEnabled = false;
 			(base.ApplicationBar.Buttons[3] as Microsoft.Phone.Shell.ApplicationBarIconButton).IsEnabled = false;
-			QUAVERIA.Phone.BLLib.Data.GetTagList l = new QUAVERIA.Phone.BLLib.Data.GetTagList(App.InterfaceUrlRoot, App.UrlParameter);
-			l.OnCompleteEvent += new Assist.Event.CompleteEventHander(this.objGetTagList_OnCompleteEvent);
+			QUAVERIA.Phone.BLLib.Data.GetTagList objGetTagList = new QUAVERIA.Phone.BLLib.Data.GetTagList(App.InterfaceUrlRoot, App.UrlParameter);
+			objGetTagList.OnCompleteEvent += new Assist.Event.CompleteEventHander(this.objGetTagList_OnCompleteEvent);
 			// Saved query text exists only if the page was left by forward navigation. In that
 			// case the keyword, page and type are restored and the search runs again.
 			if (Assist.IO.RuntimeStatus.ContainsKey(Assist.IO.RuntimeStatus.Key_Query_Arr + "QueryText"))
 			{
 				this.m_keywold = Assist.IO.RuntimeStatus.Get<string>(Assist.IO.RuntimeStatus.Key_Query_Arr + "QueryText", string.Empty);
 				this.txtSearchKey.Text = this.m_keywold;
-				l.Load(true, null);
+				objGetTagList.Load(true, null);
 				this.CurrentPageIndex = Assist.IO.RuntimeStatus.Get<int>(Assist.IO.RuntimeStatus.Key_Query_Arr + "listCurrentPageIndex", 1);
 				this.PageCount = Assist.IO.RuntimeStatus.Get<int>(Assist.IO.RuntimeStatus.Key_Query_Arr + "listPageCount", 1);
 				this.m_QueryType = Assist.IO.RuntimeStatus.Get<int>(Assist.IO.RuntimeStatus.Key_Query_Arr + "m_QueryType", 3);
@@ -72,7 +72,7 @@ namespace QUAVERIA.Phone.Phone7Client
 				else
 					this.txtSearchKey_TextChanged(this.txtSearchKey, null);
 			} else {
-				l.Load(false, null);
+				objGetTagList.Load(false, null);
 			}
 			base.OnNavigatedTo(e);
 		}
@@ -135,9 +135,9 @@ namespace QUAVERIA.Phone.Phone7Client
                 // type.
                 if (this.objSearch.MagModelList.Count == 0)
                 {
-                    string tmpT = (this.m_QueryType == 1) ? "杂志" : "文章";
+                    string resultType = (this.m_QueryType == 1) ? "杂志" : "文章";
                     this.txtSearchKey.Focus();
-                    this.ListTips.Text = "没有搜索到相关" + tmpT;
+                    this.ListTips.Text = "没有搜索到相关" + resultType;
                     this.ListTips.Visibility = System.Windows.Visibility.Visible;
                 }
                 else

@@ -99,14 +99,14 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
                     // A view is logged as soon as the ad is found, before its image has loaded.
                     objADlog.LogStart(nowad[0].ADid, nowad[0].PageNumber);
                     Uri uri = new Uri(nowad[0].Pic1Url, UriKind.Absolute);
-                    BitmapImage bitmä = new BitmapImage();
+                    BitmapImage bitmap = new BitmapImage();
                     // The handler is attached before UriSource is set so a fast load still raises
                     // ImageOpened; hotspots are only built in that handler.
-                    bitmä.ImageOpened += new EventHandler<RoutedEventArgs>(bit_ImageOpened);
-                    bitmä.UriSource = uri;
+                    bitmap.ImageOpened += new EventHandler<RoutedEventArgs>(bit_ImageOpened);
+                    bitmap.UriSource = uri;
                     Image img = new Image();
                     img.Name = adid.ToString();
-                    img.Source = bitmä;
+                    img.Source = bitmap;
                     img.Width = 460;
                     adCanvas.Children.Add(img);
                     if (nowad[0].Content != "")
@@ -146,15 +146,15 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
             if (!adCanvas.Children.OfType<Image>().Any(i => i.Source == img))
                 return;
             imgWidth = Convert.ToInt32(img.PixelWidth);
-            imgHight = Convert.ToInt32(img.PixelHeight);
-            adCanvas.SetValue(HeightProperty, (double)(imgHight * (460.00f / imgWidth)));
+            imgHeight = Convert.ToInt32(img.PixelHeight);
+            adCanvas.SetValue(HeightProperty, (double)(imgHeight * (460.00f / imgWidth)));
             Action(RequestADid);
         }
         /// <summary>
         /// These defaults only apply until the first image opens; after that the last opened
         /// image's size is kept.
         /// </summary>
-        int imgWidth = 480, imgHight = 640;
+        int imgWidth = 480, imgHeight = 640;
 
         #region 获取坐标值
         /// <summary>
@@ -370,11 +370,11 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
                         Assist.Debug.TraceFormat("广告打开拨号，手机号={0}", phoneTask.PhoneNumber);
                         break;
                     case 3:
-                        MediaPlayerLauncher LauncherVedio = new MediaPlayerLauncher();
-                        LauncherVedio.Controls = MediaPlaybackControls.Pause | MediaPlaybackControls.Stop;
-                        LauncherVedio.Media = new Uri(ADInfo.ItemContent, UriKind.Absolute);
-                        LauncherVedio.Location = MediaLocationType.None;
-                        LauncherVedio.Show();
+                        MediaPlayerLauncher LauncherVideo = new MediaPlayerLauncher();
+                        LauncherVideo.Controls = MediaPlaybackControls.Pause | MediaPlaybackControls.Stop;
+                        LauncherVideo.Media = new Uri(ADInfo.ItemContent, UriKind.Absolute);
+                        LauncherVideo.Location = MediaLocationType.None;
+                        LauncherVideo.Show();
                         Assist.Debug.TraceFormat("广告打开视频，URL={0}", ADInfo.ItemContent);
                         break;
                     case 4:

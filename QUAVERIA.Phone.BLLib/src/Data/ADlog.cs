@@ -118,16 +118,16 @@ namespace QUAVERIA.Phone.BLLib.Data
             if (NetworkStatus.HasNetwork)
             {
                 WebRequestPostData creq = new WebRequestPostData(_InterfaceUrl);
-                StringBuilder sbPostClcikData = new StringBuilder();
+                StringBuilder sbPostClickData = new StringBuilder();
 
                 //格式
-                sbPostClcikData.Append("detail=wp_magadhit");
+                sbPostClickData.Append("detail=wp_magadhit");
                 Debug.TraceFormat("广告点击数据：{0}",ADID + "," + MagID + "," + ADitemID+";"+_uid);
                 // Body is "detail=wp_magadhit" followed directly by "ADID,MagID,ItemID:uid", for
                 // example "...wp_magadhit5,9,abc:42".
-                sbPostClcikData.Append(ADID + "," + MagID + "," + ADitemID + ":" + _uid);
+                sbPostClickData.Append(ADID + "," + MagID + "," + ADitemID + ":" + _uid);
 
-                creq.Post(sbPostClcikData.ToString());
+                creq.Post(sbPostClickData.ToString());
             }
         }
 
@@ -165,19 +165,19 @@ namespace QUAVERIA.Phone.BLLib.Data
 
 
                 //上传数据初始化
-                StringBuilder sbPostClcikData = new StringBuilder();
-                sbPostClcikData.Append("detail=wp_magadshow");
+                StringBuilder sbPostShowData = new StringBuilder();
+                sbPostShowData.Append("detail=wp_magadshow");
 
 
                 string[] keys;
                 string adid, pagenum;
                 // Each entry becomes "adid,MagID,page,seconds;" and the whole body ends in ":uid";
                 // entries with zero seconds are skipped.
-                foreach (string strItme in ADShowTimeDic.Keys)
+                foreach (string strItem in ADShowTimeDic.Keys)
                 {
-                    if (ADShowTimeDic[strItme] > 0)
+                    if (ADShowTimeDic[strItem] > 0)
                     {
-                        keys = strItme.Split(',');
+                        keys = strItem.Split(',');
                         adid = keys[0];
                         pagenum = keys[1];
 
@@ -188,9 +188,9 @@ namespace QUAVERIA.Phone.BLLib.Data
                                    new object[] {adid + "," 
                                     + MagID + "," 
                                     + pagenum + "," 
-                                    + ADShowTimeDic[strItme].ToString() + ";"});
+                                    + ADShowTimeDic[strItem].ToString() + ";"});
 
-                            sbPostClcikData.Append(adid + "," + MagID + "," + pagenum + "," + ADShowTimeDic[strItme].ToString() + ";");
+                            sbPostShowData.Append(adid + "," + MagID + "," + pagenum + "," + ADShowTimeDic[strItem].ToString() + ";");
 
                             if (!hasData) hasData = true;
                         }
@@ -198,13 +198,13 @@ namespace QUAVERIA.Phone.BLLib.Data
                     }
                 }
 
-                sbPostClcikData.Append(":"+_uid);
+                sbPostShowData.Append(":"+_uid);
 
                 // Nothing is posted when no entry qualified, but the table is still emptied after
                 // the attempt.
                 if (hasData)
                 {
-                    creq.Post(sbPostClcikData.ToString());
+                    creq.Post(sbPostShowData.ToString());
                 }
                 //清除数据
                 ADShowTimeDic = new Dictionary<string, int>();

@@ -88,7 +88,7 @@ namespace QUAVERIA.Phone.BLLib.Data
             int MagCount =Convert.ToInt32(XE.Attribute("magcount").Value);//当前杂志总数
 
             //绑定数据
-            Bind_BrandList(XE);
+            Bind_MagList(XE);
             SendEvent_OnCompleteEvent(IsSuccess, MagCount);
         }
 
@@ -112,7 +112,7 @@ namespace QUAVERIA.Phone.BLLib.Data
         /// 绑定杂志列表
         /// </summary>
         /// <param name="XE"></param>
-        private void Bind_BrandList(XElement XE)
+        private void Bind_MagList(XElement XE)
         {
             int count = 0;
             foreach (XNode xNode in XE.Nodes())

@@ -25,25 +25,25 @@ namespace QUAVERIA.Phone.BLLib.Data
             // Starts caching the cover in the folder that Remove later deletes from.
             new ImageLoader().Load(Mag.MagCoverUrl, -1, 3, "/Res/MagCollect");
             List<string[]> logList = this.GetLogList();
-            List<string[]> list2 = new List<string[]>();
+            List<string[]> loglistnew = new List<string[]>();
             // Stored field order is ID, name, ISSN, date, cover URL; GetList and Remove read
             // fields by these indexes.
             string[] item = new string[] { Mag.MagID.ToString(), Mag.MagName, Mag.ISSN, Mag.ReadDate, Mag.MagCoverUrl };
-            list2.Add(item);
-            int num = 100;
-            string str = Mag.MagID.ToString();
+            loglistnew.Add(item);
+            int maxcount = 100;
+            string magid = Mag.MagID.ToString();
             // The new entry goes first and at most 100 older records are scanned, so an existing
             // record for the same MagID is dropped and re-added at the front; with 100 entries
             // already stored the result can hold 101.
-            for (int i = 0; (i < logList.Count) && (i < num); i++)
+            for (int i = 0; (i < logList.Count) && (i < maxcount); i++)
             {
-                string[] strArray2 = logList[i];
-                if (strArray2[0] != str)
+                string[] log = logList[i];
+                if (log[0] != magid)
                 {
-                    list2.Add(strArray2);
+                    loglistnew.Add(log);
                 }
             }
-            AppSettings.Set<List<string[]>>(AppSettings.Key_MagCollect, list2);
+            AppSettings.Set<List<string[]>>(AppSettings.Key_MagCollect, loglistnew);
             AppSettings.Save();
         }
 
@@ -54,21 +54,21 @@ namespace QUAVERIA.Phone.BLLib.Data
                 this.MagCollectList.Clear();
             }
             List<string[]> logList = this.GetLogList();
-            BitmapImage image = new BitmapImage(new Uri("/Res/ArtBack.jpg", UriKind.Relative));
+            BitmapImage defaultImg = new BitmapImage(new Uri("/Res/ArtBack.jpg", UriKind.Relative));
             for (int i = 0; i < logList.Count; i++)
             {
-                string[] strArray = logList[i];
-                Magazine item = new Magazine();
+                string[] log = logList[i];
+                Magazine mag = new Magazine();
                 // Throws if a stored ID is not numeric.
-                item.MagID = int.Parse(strArray[0]);
-                item.MagName = strArray[1];
-                item.ISSN = strArray[2];
-                item.ReadDate = strArray[3];
-                item.MagCoverUrl = strArray[4];
+                mag.MagID = int.Parse(log[0]);
+                mag.MagName = log[1];
+                mag.ISSN = log[2];
+                mag.ReadDate = log[3];
+                mag.MagCoverUrl = log[4];
                 // Every entry shares one placeholder image until the loader finishes.
-                item.MagCover = image;
-                this.objImagesLoader.AddUrlTask(item.MagCoverUrl, "Index");
-                this.MagCollectList.Add(item);
+                mag.MagCover = defaultImg;
+                this.objImagesLoader.AddUrlTask(mag.MagCoverUrl, "Index");
+                this.MagCollectList.Add(mag);
             }
             this.objImagesLoader.BeginLoad("/Res/MagCollect");
         }
@@ -83,10 +83,10 @@ namespace QUAVERIA.Phone.BLLib.Data
         public bool IsCollected(int MagID)
         {
             List<string[]> logList = this.GetLogList();
-            string str = MagID.ToString();
+            string magid = MagID.ToString();
             for (int i = 0; i < logList.Count; i++)
             {
-                if (logList[i][0] == str)
+                if (logList[i][0] == magid)
                 {
                     return true;
                 }
@@ -111,11 +111,11 @@ namespace QUAVERIA.Phone.BLLib.Data
         {
             // Only a name with exactly one space yields an ISSN; "Name 2011" gives "Name" and
             // "2011", while "A B C" keeps "A" and leaves ISSN empty.
-            string[] strArray = MagName.Split(new char[] { ' ' });
+            string[] MagNameParts = MagName.Split(new char[] { ' ' });
             Magazine mag = new Magazine {
                 MagID = MagID,
-                MagName = strArray[0],
-                ISSN = (strArray.Length == 2) ? strArray[1] : string.Empty,
+                MagName = MagNameParts[0],
+                ISSN = (MagNameParts.Length == 2) ? MagNameParts[1] : string.Empty,
                 ReadDate = "添加时间:" + DateTime.Now.ToString("yy年MM月dd日 HH:mm"),
                 MagCoverUrl = MagCoverUrl
             };
@@ -124,28 +124,28 @@ namespace QUAVERIA.Phone.BLLib.Data
 
         public int Remove(int MagID)
         {
-            string[] strArray;
+            string[] log;
             List<string[]> logList = this.GetLogList();
-            List<string[]> list2 = new List<string[]>();
-            int num = -1;
-            string str = MagID.ToString();
+            List<string[]> loglistnew = new List<string[]>();
+            int index = -1;
+            string magid = MagID.ToString();
             for (int i = 0; i < logList.Count; i++)
             {
-                strArray = logList[i];
-                if (strArray[0] != str)
+                log = logList[i];
+                if (log[0] != magid)
                 {
-                    list2.Add(strArray);
+                    loglistnew.Add(log);
                     continue;
                 }
-                num = i;
+                index = i;
                 // Each matching record's cached cover is deleted under the same folder and
-                // URL-derived file name used when saving it; num ends as the index of the last
+                // URL-derived file name used when saving it; index ends as the index of the last
                 // match, or -1 if none.
-                File.DeleteFile(Assist.Net.URL.UrlToMD5FileName("/Res/MagCollect", strArray[4], null));
+                File.DeleteFile(Assist.Net.URL.UrlToMD5FileName("/Res/MagCollect", log[4], null));
             }
-            AppSettings.Set<List<string[]>>(AppSettings.Key_MagCollect, list2);
+            AppSettings.Set<List<string[]>>(AppSettings.Key_MagCollect, loglistnew);
             AppSettings.Save();
-            return num;
+            return index;
         }
 
         public event CompleteEventHander OnCompleteEvent;
@@ -156,7 +156,6 @@ namespace QUAVERIA.Phone.BLLib.Data
                 Success = Success,
                 ObjContent = this.MagCollectList
             };
-            // Copy the handler before checking to avoid a race if another thread unsubscribes.
             if (this.OnCompleteEvent != null)
             {
                 this.OnCompleteEvent(this, e);

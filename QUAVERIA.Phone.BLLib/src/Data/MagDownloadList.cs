@@ -53,11 +53,11 @@ namespace QUAVERIA.Phone.BLLib.Data
         {
             // MagName is "name ISSN"; with anything other than exactly one space the ISSN is left
             // empty.
-            string[] strMagCovers = MagName.Split(' ');
+            string[] MagNameParts = MagName.Split(' ');
             QUAVERIA.Phone.BLLib.DataModel.Magazine mag = new QUAVERIA.Phone.BLLib.DataModel.Magazine();
             mag.MagID = MagID;
-            mag.MagName = strMagCovers[0];
-            mag.ISSN = (strMagCovers.Length == 2) ? strMagCovers[1] : string.Empty;
+            mag.MagName = MagNameParts[0];
+            mag.ISSN = (MagNameParts.Length == 2) ? MagNameParts[1] : string.Empty;
             mag.ReadDate = "添加时间:" + System.DateTime.Now.ToString("yy年MM月dd日 HH:mm");
             mag.MagCoverUrl = MagCoverUrl;
             AddLog(mag);

@@ -44,8 +44,8 @@ namespace QUAVERIA.Phone.BLLib.Data
         {
             // Only the first two space-separated parts are used; a name with more spaces keeps
             // just its first word and an empty ISSN.
-            string[] TempArray = MagName.Split(' ');
-            Magazine objMag = new Magazine { MagID = MagID, MagName = TempArray[0], ISSN = TempArray.Length == 2 ? TempArray[1] : string.Empty, ReadDate = "上次阅读:" + DateTime.Now.ToString("yy年MM月dd日 HH:mm"), MagCoverUrl = MagCoverUrl };
+            string[] MagNameParts = MagName.Split(' ');
+            Magazine objMag = new Magazine { MagID = MagID, MagName = MagNameParts[0], ISSN = MagNameParts.Length == 2 ? MagNameParts[1] : string.Empty, ReadDate = "上次阅读:" + DateTime.Now.ToString("yy年MM月dd日 HH:mm"), MagCoverUrl = MagCoverUrl };
             AddLog(objMag);
         }
 

@@ -82,7 +82,7 @@ namespace QUAVERIA.Phone.BLLib.Data
                 try
                 {
                     System.Xml.Linq.XDocument xml = System.Xml.Linq.XDocument.Parse(e.StrContent);
-                    Bind_BrandList(xml.Element("maglist"));
+                    Bind_MagList(xml.Element("maglist"));
                     
                     int MagCount = Int32.Parse(xml.Element("maglist").Attribute("count").Value);
                     // Page count rounds up, e.g. 25 results with 10 rows give 3 pages; zero rows
@@ -103,9 +103,9 @@ namespace QUAVERIA.Phone.BLLib.Data
 
         }
         /// <summary>
-        /// 绑定品牌列表
+        /// 绑定杂志列表
         /// </summary>
-        private void Bind_BrandList(XElement XE)
+        private void Bind_MagList(XElement XE)
         {
             int indexer = 0;
             foreach (var item in XE.Nodes())

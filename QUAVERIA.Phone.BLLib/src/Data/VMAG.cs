@@ -32,7 +32,7 @@ namespace QUAVERIA.Phone.BLLib.Data
         /// 杂志数据接口URL
         /// 参数1：杂志ID
         /// </summary>
-        string Inteface_MagUrl;
+        string Interface_MagUrl;
         /// <summary>
         /// 缓存图片的超时计时器
         /// </summary>
@@ -47,7 +47,7 @@ namespace QUAVERIA.Phone.BLLib.Data
         /// 用于下载时显示
         /// </summary>
         BitmapImage _defaultArticleImage = new BitmapImage(new Uri("/Res/ArtBack.jpg", UriKind.Relative));
-        public VMAG(string IntefaceUrlRoot, string UrlParameter,string ImageRootUrl)
+        public VMAG(string InterfaceUrlRoot, string UrlParameter,string ImageRootUrl)
         {
             // Every 5 seconds while a full load runs, the tick checks the network and stops
             // buffering if it is gone.
@@ -56,7 +56,7 @@ namespace QUAVERIA.Phone.BLLib.Data
             ImageUrlRoot = ImageRootUrl;
             // {0} is left in the URL for the magazine ID; UrlParameter must start the query
             // string, since this appends with "&".
-            Inteface_MagUrl = IntefaceUrlRoot + "/DataService/interface/getMagazine.jsp" + UrlParameter + "&vmagid={0}&type=3";
+            Interface_MagUrl = InterfaceUrlRoot + "/DataService/interface/getMagazine.jsp" + UrlParameter + "&vmagid={0}&type=3";
             VMagazine = new VMagazineModel();
         }
 
@@ -126,7 +126,7 @@ namespace QUAVERIA.Phone.BLLib.Data
         public void GetVMAGByID(int MagID)
         {
             _MagID = MagID;
-            string VMagUrl = string.Format(Inteface_MagUrl, _MagID);
+            string VMagUrl = string.Format(Interface_MagUrl, _MagID);
             Debug.TraceFormat("种子文件下载地址:{0}", VMagUrl);
             StringLoader objMagLoader = new StringLoader();
             objMagLoader.OnCompleteEvent += new CompleteEventHander(VMagLoader_OnCompleteEvent);

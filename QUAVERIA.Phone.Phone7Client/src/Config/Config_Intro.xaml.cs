@@ -61,10 +61,10 @@ namespace QUAVERIA.Phone.Phone7Client
         //阅读背景设置
         private void rbtnColor_Checked(object sender, RoutedEventArgs e)
         {
-            // The Tag must contain a comma; sTemp[1] is the text colour.
-            string[] sTemp = (sender as RadioButton).Tag.ToString().Split(',');
-            BLLib.Config.Theme.ReaderBackgroundColor = sTemp[0].ToString();
-            BLLib.Config.Theme.ReaderTextColor = sTemp[1].ToString();
+            // The Tag must contain a comma; selectedTag[1] is the text colour.
+            string[] selectedTag = (sender as RadioButton).Tag.ToString().Split(',');
+            BLLib.Config.Theme.ReaderBackgroundColor = selectedTag[0].ToString();
+            BLLib.Config.Theme.ReaderTextColor = selectedTag[1].ToString();
         }
 
         //字体大小设置
