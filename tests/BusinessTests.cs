@@ -22,11 +22,11 @@ namespace Tests
         /// <summary>The three history lists: how to record one, where they keep the list, and where covers are cached.</summary>
         static readonly (Action<int> record, Func<int, int> remove, Func<List<string[]>> list, Action<List<string[]>> seed, string covers)[] Lists =
         {
-            (id => new ReadLog().RecoreOnce(id, "Mag" + id + " No" + id, "http://img.example/" + id + ".png"), id => new ReadLog().Remove(id),
+            (id => new ReadLog().RecordOnce(id, "Mag" + id + " No" + id, "http://img.example/" + id + ".png"), id => new ReadLog().Remove(id),
                 () => AppSettings.Get(AppSettings.Key_MagReadLog, new List<string[]>()), l => AppSettings.Set(AppSettings.Key_MagReadLog, l), "/Res/ReadLog"),
-            (id => new MagCollect().RecoreOnce(id, "Mag" + id + " No" + id, "http://img.example/" + id + ".png"), id => new MagCollect().Remove(id),
+            (id => new MagCollect().RecordOnce(id, "Mag" + id + " No" + id, "http://img.example/" + id + ".png"), id => new MagCollect().Remove(id),
                 () => new MagCollect().GetLogList(), l => AppSettings.Set(AppSettings.Key_MagCollect, l), "/Res/MagCollect"),
-            (id => new MagDownloadList().RecoreOnce(id, "Mag" + id + " No" + id, "http://img.example/" + id + ".png"), id => new MagDownloadList().Remove(id),
+            (id => new MagDownloadList().RecordOnce(id, "Mag" + id + " No" + id, "http://img.example/" + id + ".png"), id => new MagDownloadList().Remove(id),
                 () => new MagDownloadList().GetLogList(), l => AppSettings.Set("AppSettings_MagDownKey", l), "/Res/MagDown"),
         };
 
@@ -196,7 +196,7 @@ namespace Tests
             Assert.Equal(2, vmag.VMagazine.Articles.Count);
             Assert.Equal(server.Url + "/img/101/a1p3.png", vmag.VMagazine.Articles[1].ArticlePicFullURL);
             Assert.Equal(1, vmag.VMagazine.Articles[1].PageIndex);
-            Assert.Equal("call 123 see !", vmag.VMagazine.Articles[0].ArticleContnet);
+            Assert.Equal("call 123 see !", vmag.VMagazine.Articles[0].ArticleContent);
         }
 
         [Fact]

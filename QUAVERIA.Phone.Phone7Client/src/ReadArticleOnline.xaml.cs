@@ -287,7 +287,7 @@ namespace QUAVERIA.Phone.Phone7Client
                     // an ad page.
                     RuntimeStatus.Set(RuntimeStatus.Key_PageIndex, PageIndex);
 
-                    this.articleTextContent.Text = Art.ArticleContnet;
+                    this.articleTextContent.Text = Art.ArticleContent;
                 }
                 else
                 {
@@ -366,7 +366,7 @@ namespace QUAVERIA.Phone.Phone7Client
                 ADCtrl.Bind(MagID, App.InterfaceUrlRoot, App.uid, NavigationService);
 
                 //根据ID跳转到指定文章
-                bool Finded = false;
+                bool Found = false;
                 if (ArticleID != Guid.Empty)
                 {
                     for (int i = 0; i < objMag.Articles.Count; i++)
@@ -374,14 +374,14 @@ namespace QUAVERIA.Phone.Phone7Client
                         if (objMag.Articles[i].ArticleID == ArticleID)
                         {
                             PageIndex = i;
-                            Finded = true;
+                            Found = true;
                             break;
                         }
                     }
                 }
                 // An unfound ArticleID keeps the PageIndex from the query string or saved state;
                 // only a negative value is reset to 0.
-                if (Finded == false && PageIndex < 0)
+                if (Found == false && PageIndex < 0)
                 {
                     PageIndex = 0;
                     objVmag.BufferImage(0, 2);
@@ -399,7 +399,7 @@ namespace QUAVERIA.Phone.Phone7Client
                     ReadLog objReadLog = new ReadLog();
                     // Records the visit with the first article's picture, which throws if the
                     // magazine has no articles.
-                    objReadLog.RecoreOnce(objMag.MagID, objMag.MagName, objMag.Articles[0].ArticlePicFullURL);
+                    objReadLog.RecordOnce(objMag.MagID, objMag.MagName, objMag.Articles[0].ArticlePicFullURL);
                 }
                 Ctrl_ProcessWait.End();
 

@@ -47,7 +47,7 @@ namespace QUAVERIA.Phone.Phone7Client
             this.Ctrl_ProcessWait.ProcessUpdate("已经缓存杂志" + Percent + "%", Percent);
             if (Percent >= 100)
             {
-                new MagDownloadList().RecoreOnce(objVmag.VMagazine.MagID, objVmag.VMagazine.MagName, objVmag.VMagazine.Articles[0].ArticlePicFullURL);
+                new MagDownloadList().RecordOnce(objVmag.VMagazine.MagID, objVmag.VMagazine.MagName, objVmag.VMagazine.Articles[0].ArticlePicFullURL);
 
                 this.Ctrl_ProcessWait.ProcessEnd();
                 this.PivMag.Opacity = 1;
@@ -104,13 +104,13 @@ namespace QUAVERIA.Phone.Phone7Client
                 this.PivMag.IsEnabled = false;
                 this.Ctrl_ProcessWait.Begin();
                 // Two completions are needed, one from objGetView and one from objVmag, before
-                // ComplateOnce restores the page.
+                // CompleteOnce restores the page.
                 this.LastTask = 2;
                 if (MagID == 0)
                 {
                     // A MagID of 0 counts as a failure, which shows the error and goes back; nothing
                     // is fetched.
-                    this.ComplateOnce(false);
+                    this.CompleteOnce(false);
                     return;
                 }
                 objGetView.Get(MagID);
@@ -141,18 +141,18 @@ namespace QUAVERIA.Phone.Phone7Client
         private void objGetView_OnCompleteEvent(object Sender, Assist.Event.iCompleteEventArgs e)
         {
             this.PivMag.Title = objGetView.MagInfo.MagName + objGetView.MagInfo.ISSN;
-            ComplateOnce(e.Success);
+            CompleteOnce(e.Success);
         }
 
         private void objVmag_OnCompleteEvent(object Sender, Assist.Event.iCompleteEventArgs e)
         {
-            ComplateOnce(e.Success);
+            CompleteOnce(e.Success);
         }
         private int LastTask = 2;
         /// <summary>
         /// 多次事件处理，表示当所有该被处理的事件处理完成时才执行
         /// </summary>
-        private void ComplateOnce(bool Success)
+        private void CompleteOnce(bool Success)
         {
             // Once the page is restored or a failure has been shown, later completions do nothing.
             if (this.LastTask <= 0)
@@ -220,8 +220,8 @@ namespace QUAVERIA.Phone.Phone7Client
             {
                 objVmag.BreakBufferingImage();
                 Ctrl_ProcessWait.End();
-                ApplicationBarIconButton appBarBffer = this.ApplicationBar.Buttons[0] as ApplicationBarIconButton;
-                appBarBffer.IsEnabled = true;
+                ApplicationBarIconButton appBarBuffer = this.ApplicationBar.Buttons[0] as ApplicationBarIconButton;
+                appBarBuffer.IsEnabled = true;
                 ApplicationBarIconButton appRead = this.ApplicationBar.Buttons[1] as ApplicationBarIconButton;
                 appRead.IsEnabled = true;
                 e.Cancel = true;
@@ -302,7 +302,7 @@ namespace QUAVERIA.Phone.Phone7Client
             VMagazineModel vmag = objVmag.VMagazine;
             // Uses the first article's picture as the favourite's image, so a magazine with no
             // articles throws here.
-            objMagCollect.RecoreOnce(vmag.MagID, vmag.MagName, vmag.Articles[0].ArticlePicFullURL);
+            objMagCollect.RecordOnce(vmag.MagID, vmag.MagName, vmag.Articles[0].ArticlePicFullURL);
             MessageBox.Show(vmag.MagName + " 已添加到收藏夹");
         }
 
@@ -314,8 +314,8 @@ namespace QUAVERIA.Phone.Phone7Client
         private void BufferMag()
         {
             this.PivMag.Opacity = 0.2;
-            ApplicationBarIconButton appBarBffer = this.ApplicationBar.Buttons[0] as ApplicationBarIconButton;
-            appBarBffer.IsEnabled = false;
+            ApplicationBarIconButton appBarBuffer = this.ApplicationBar.Buttons[0] as ApplicationBarIconButton;
+            appBarBuffer.IsEnabled = false;
             ApplicationBarIconButton appRead = this.ApplicationBar.Buttons[1] as ApplicationBarIconButton;
             appRead.IsEnabled = false;
             this.PivMag.IsEnabled = false;

@@ -22,7 +22,7 @@ namespace QUAVERIA.Phone.Phone7Client
 		private const int MagListPageRowCount = 20;
 
         // 当前查询的关键字
-		private string m_keywold;
+		private string m_keyword;
 		private QUAVERIA.Phone.BLLib.Data.Search objSearch;
 		private List<string> lstStringTag;
 		private ObservableCollection<Magazine> MagModelList;
@@ -53,8 +53,8 @@ namespace QUAVERIA.Phone.Phone7Client
 			// case the keyword, page and type are restored and the search runs again.
 			if (Assist.IO.RuntimeStatus.ContainsKey(Assist.IO.RuntimeStatus.Key_Query_Arr + "QueryText"))
 			{
-				this.m_keywold = Assist.IO.RuntimeStatus.Get<string>(Assist.IO.RuntimeStatus.Key_Query_Arr + "QueryText", string.Empty);
-				this.txtSearchKey.Text = this.m_keywold;
+				this.m_keyword = Assist.IO.RuntimeStatus.Get<string>(Assist.IO.RuntimeStatus.Key_Query_Arr + "QueryText", string.Empty);
+				this.txtSearchKey.Text = this.m_keyword;
 				objGetTagList.Load(true, null);
 				this.CurrentPageIndex = Assist.IO.RuntimeStatus.Get<int>(Assist.IO.RuntimeStatus.Key_Query_Arr + "listCurrentPageIndex", 1);
 				this.PageCount = Assist.IO.RuntimeStatus.Get<int>(Assist.IO.RuntimeStatus.Key_Query_Arr + "listPageCount", 1);
@@ -64,11 +64,11 @@ namespace QUAVERIA.Phone.Phone7Client
 					this.CurrentPageIndex = 1;
 					this.PageCount = 1;
 				}
-				// m_keywold may be empty here, and PageBing then returns without loading. Type 3
+				// m_keyword may be empty here, and PageBind then returns without loading. Type 3
 				// only shows the tag list, so it runs no search; the search buttons follow the
 				// restored text as they do when it is typed.
 				if (this.m_QueryType != 3)
-					this.PageBing( this.CurrentPageIndex, this.m_keywold, this.m_QueryType );
+					this.PageBind( this.CurrentPageIndex, this.m_keyword, this.m_QueryType );
 				else
 					this.txtSearchKey_TextChanged(this.txtSearchKey, null);
 			} else {
@@ -149,20 +149,20 @@ namespace QUAVERIA.Phone.Phone7Client
                 System.Windows.MessageBox.Show("获取杂志数据错误");
 			}
 			// Closes the wait indicator on success and on failure alike, matching the Begin call
-			// in PageBing.
+			// in PageBind.
 			this.Ctrl_ProcessWait.End();
 		}
         /// <summary>
         /// 查询处理
         /// </summary>
         /// <param name="PageIndex">当前页码 从1开始</param>
-        /// <param name="keywold">查询关键字</param>
+        /// <param name="keyword">查询关键字</param>
         /// <param name="QueryType">查询的类型 1：杂志  2：文章  3：标签</param>
-        private void PageBing(int PageIndex, string keywold, int QueryType)
+        private void PageBind(int PageIndex, string keyword, int QueryType)
         {
             // An empty keyword starts no load, so the wait indicator is never begun and needs no
             // End call.
-            if (keywold.Length == 0)
+            if (keyword.Length == 0)
             {
                 return;
             }
@@ -170,9 +170,9 @@ namespace QUAVERIA.Phone.Phone7Client
             (base.ApplicationBar.Buttons[3] as Microsoft.Phone.Shell.ApplicationBarIconButton).IsEnabled = false;
             // Writing the text only when it differs keeps TextChanged from firing when nothing
             // changed.
-            if (this.txtSearchKey.Text != this.m_keywold)
+            if (this.txtSearchKey.Text != this.m_keyword)
             {
-                this.txtSearchKey.Text = this.m_keywold;
+                this.txtSearchKey.Text = this.m_keyword;
             }
             // With a single page, or before the first result has set PageCount, the plain wait
             // indicator is shown. After that the message shows e.g. "page 2 / 5".
@@ -186,7 +186,7 @@ namespace QUAVERIA.Phone.Phone7Client
             }
             // The server page index is zero-based while PageIndex starts at 1, so page 3 asks for
             // offset 2 with 20 rows per page.
-            this.objSearch.Load(App.InterfaceUrlRoot, App.UrlParameter, PageIndex - 1, MagListPageRowCount, keywold, QueryType);
+            this.objSearch.Load(App.InterfaceUrlRoot, App.UrlParameter, PageIndex - 1, MagListPageRowCount, keyword, QueryType);
             // Rebinds the list to objSearch.MagModelList right after starting the load, so results
             // show up in this collection as they arrive.
             this.SetListVisualStyle();
@@ -223,7 +223,7 @@ namespace QUAVERIA.Phone.Phone7Client
 			// Decrements CurrentPageIndex before the call, so it already holds the new page while
 			// the load runs. The Prev button is enabled only when the index is above 1, so it
 			// never reaches 0 from here.
-			this.PageBing(this.CurrentPageIndex = this.CurrentPageIndex - 1, this.m_keywold, this.m_QueryType);
+			this.PageBind(this.CurrentPageIndex = this.CurrentPageIndex - 1, this.m_keyword, this.m_QueryType);
 		}
         /// <summary>
         /// 查看下一页
@@ -231,7 +231,7 @@ namespace QUAVERIA.Phone.Phone7Client
 		private void AppBar_btnNext_Click( object sender, System.EventArgs e ){
 			// Increments CurrentPageIndex before the call; the Next button is enabled only while
 			// the index is below PageCount.
-			this.PageBing(this.CurrentPageIndex = this.CurrentPageIndex + 1, this.m_keywold, this.m_QueryType);
+			this.PageBind(this.CurrentPageIndex = this.CurrentPageIndex + 1, this.m_keyword, this.m_QueryType);
 		}
         /// <summary>
         /// 查询杂志
@@ -257,8 +257,8 @@ namespace QUAVERIA.Phone.Phone7Client
 				this.SetListVisualStyle();
 			} else {
 				// A keyword made only of spaces is trimmed to empty and ignored.
-				this.m_keywold = this.txtSearchKey.Text.Trim();
-				if (this.m_keywold.Length == 0){
+				this.m_keyword = this.txtSearchKey.Text.Trim();
+				if (this.m_keyword.Length == 0){
 					return;
 				}
 				// Moving focus to the page hides the on-screen keyboard before results load.
@@ -267,7 +267,7 @@ namespace QUAVERIA.Phone.Phone7Client
 				// A new search always restarts at page 1 of 1 until the server returns PageCount.
 				this.PageCount = 1;
 				this.CurrentPageIndex = 1;
-				this.PageBing(this.CurrentPageIndex, this.m_keywold, this.m_QueryType);
+				this.PageBind(this.CurrentPageIndex, this.m_keyword, this.m_QueryType);
 			}
 		}
 

@@ -16,7 +16,7 @@ namespace QUAVERIA.Phone.BLLib.Data
     public class GetAD : iCompleteEvent
     {
         public event CompleteEventHander OnCompleteEvent;
-        private void CallOnComplate(bool _Success)
+        private void CallOnComplete(bool _Success)
         {
             iCompleteEventArgs iArgs = new iCompleteEventArgs();
             iArgs.Success = _Success;
@@ -57,7 +57,7 @@ namespace QUAVERIA.Phone.BLLib.Data
             }
             catch
             {
-                this.CallOnComplate(false);
+                this.CallOnComplete(false);
             }
         }
 
@@ -80,11 +80,11 @@ namespace QUAVERIA.Phone.BLLib.Data
                     Bind_AD(xeData);
                     Bind_ADitem(xeData);
                 }
-                this.CallOnComplate(e.Success);
+                this.CallOnComplete(e.Success);
             }
             catch
             {
-                this.CallOnComplate(false);
+                this.CallOnComplete(false);
             }
         }
 

@@ -179,8 +179,8 @@ namespace QUAVERIA.Phone.BLLib.Data
             // once this loader replaces it.
             RelativeMagList.Clear();
 
-            objImgsLodaer = new ImagesLoader();
-            objImgsLodaer.OnCompleteEvent += new CompleteEventHander(ObjImagesLoader_OnCompleteEvent);
+            objImgsLoader = new ImagesLoader();
+            objImgsLoader.OnCompleteEvent += new CompleteEventHander(ObjImagesLoader_OnCompleteEvent);
 
             foreach (XNode xNode in e.Nodes())
             {
@@ -196,18 +196,18 @@ namespace QUAVERIA.Phone.BLLib.Data
                 // text shows 35 characters and "..".
                 Mag.Summary = Xe.Attribute("desc").Value.Length > 35 ? Xe.Attribute("desc").Value.Substring(0, 35) + ".." : Xe.Attribute("desc").Value;
 
-                objImgsLodaer.AddUrlTask(Mag.MagCoverUrl, "Index");
+                objImgsLoader.AddUrlTask(Mag.MagCoverUrl, "Index");
                 RelativeMagList.Add(Mag);
             }
             // Related covers load in the background; the detail event does not wait for them.
-            objImgsLodaer.BeginLoad("/Temp");
+            objImgsLoader.BeginLoad("/Temp");
         }
 
-        ImagesLoader objImgsLodaer;
+        ImagesLoader objImgsLoader;
         private void ObjImagesLoader_OnCompleteEvent(object Sender, iCompleteEventArgs e)
         {
             ImagesLoader objImgLoader = Sender as ImagesLoader;
-            if (objImgLoader != objImgsLodaer)
+            if (objImgLoader != objImgsLoader)
                 return;
 
             // Covers map to magazines by position, which holds only while the list order matches

@@ -107,7 +107,7 @@ namespace QUAVERIA.Phone.BLLib.Data
             this.Event_OnCompleteEvent(e.Success);
         }
 
-        public void RecoreOnce(int MagID, string MagName, string MagCoverUrl)
+        public void RecordOnce(int MagID, string MagName, string MagCoverUrl)
         {
             // Only a name with exactly one space yields an ISSN; "Name 2011" gives "Name" and
             // "2011", while "A B C" keeps "A" and leaves ISSN empty.

@@ -49,7 +49,7 @@ namespace QUAVERIA.Phone.BLLib.Data
         /// </summary>
         /// <param name="MagCoverUrl"></param>
         /// <param name="MagName"></param>
-        public void RecoreOnce(int MagID, string MagName, string MagCoverUrl)
+        public void RecordOnce(int MagID, string MagName, string MagCoverUrl)
         {
             // MagName is "name ISSN"; with anything other than exactly one space the ISSN is left
             // empty.

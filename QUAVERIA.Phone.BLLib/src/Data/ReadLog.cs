@@ -40,7 +40,7 @@ namespace QUAVERIA.Phone.BLLib.Data
         /// <param name="MagID">杂志ID</param>
         /// <param name="MagName">杂志名称(必须Spilt(' ') MagName[0]杂志名称 MagName[1]ISSN)</param>
         /// <param name="MagCoverUrl">杂志封面URL</param>
-        public void RecoreOnce(int MagID, string MagName, string MagCoverUrl)
+        public void RecordOnce(int MagID, string MagName, string MagCoverUrl)
         {
             // Only the first two space-separated parts are used; a name with more spaces keeps
             // just its first word and an empty ISSN.

@@ -228,7 +228,7 @@ namespace QUAVERIA.Phone.BLLib.Data
                     // The pattern is lazy, so each block ends at its own [/URL] and text between
                     // separate blocks is kept.
                     txtDesc = Regex.Replace(txtDesc, @"\[URL\].*?\[\/URL\]", string.Empty); ////对[URL]进行正则匹配条文替换
-                    _Article.ArticleContnet = txtDesc;
+                    _Article.ArticleContent = txtDesc;
                     _Article.ImgSource = _defaultArticleImage;
                     this.VMagazine.Articles.Add(_Article);
                     PageIndex++;

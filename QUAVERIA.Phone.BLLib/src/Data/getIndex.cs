@@ -27,7 +27,7 @@ namespace QUAVERIA.Phone.BLLib.Data
         /// Each part that finishes lowers the counter and the event fires only once it reaches
         /// zero; any failure forces it to zero at once. Reports after that are ignored.
         /// </summary>
-        private void CallOnComplate(bool _Success)
+        private void CallOnComplete(bool _Success)
         {
             if (LoadingEventLevel <= 0)
                 return;
@@ -97,17 +97,17 @@ namespace QUAVERIA.Phone.BLLib.Data
                 Deployment.Current.Dispatcher.BeginInvoke(delegate
                 {
                     Bind_refining(MainMag.Element("refining"));
-                    CallOnComplate(e.Success);
+                    CallOnComplete(e.Success);
                     Bind_newmag(MainMag.Element("newmag"));
                     
                     Bind_TopMag(MainMag.Element("ranging"));
                     Bind_Channellist(MainMag.Element("channellist"));
-                    CallOnComplate(e.Success);
+                    CallOnComplete(e.Success);
                 });
             }
             else
             {
-                CallOnComplate(false);
+                CallOnComplete(false);
             }
         }
 
@@ -231,7 +231,7 @@ namespace QUAVERIA.Phone.BLLib.Data
                 newmagList[i].MagCover = objLoader.ImgSourceList[i].Image;
             }
 
-            CallOnComplate(e.Success);
+            CallOnComplete(e.Success);
         }
 
         //绑定杂志排行榜
@@ -279,7 +279,7 @@ namespace QUAVERIA.Phone.BLLib.Data
                     TopMagList[i].MagCover = objLoader.ImgSourceList[i].Image;
                 }
 
-                CallOnComplate(e.Success);
+                CallOnComplete(e.Success);
             
         }    
     }

@@ -17,7 +17,7 @@ namespace QUAVERIA.Phone.BLLib.DataModel
         private int _PageIndex;
         private string _ArticlePicName;
         private BitmapImage _ImgSource;
-        private string _ArticleContnet;
+        private string _ArticleContent;
 
         public Guid ArticleID { get { return _ArticleID; }   set { _ArticleID = value;  NotifyPropertyChanged("ArticleID"); } }
         public string ArticleName { get { return _ArticleName; } set { _ArticleName = value; NotifyPropertyChanged("ArticleName"); } }
@@ -44,7 +44,7 @@ namespace QUAVERIA.Phone.BLLib.DataModel
         /// <summary>
         /// 内容
         /// </summary>
-        public string ArticleContnet { get { return _ArticleContnet; } set { _ArticleContnet = value; NotifyPropertyChanged("ArticleContnet"); } }
+        public string ArticleContent { get { return _ArticleContent; } set { _ArticleContent = value; NotifyPropertyChanged("ArticleContent"); } }
 
         #region 数据绑定
         public event PropertyChangedEventHandler PropertyChanged;
