@@ -27,7 +27,7 @@ namespace QUAVERIA.Phone.Phone7Client
             {
                 // A missing ADInternalUrl gives an empty string, which is not an absolute Uri, so
                 // the exception is caught and the page stays half transparent.
-                string adUrl = NavigationContext.QueryString.ContainsKey("ADInternalUrl") == true ? NavigationContext.QueryString["ADInternalUrl"].ToString() : string.Empty;
+                string adUrl = NavigationContext.QueryString.ContainsKey("ADInternalUrl") == true ? NavigationContext.QueryString["ADInternalUrl"] : string.Empty;
                 myWeb.Navigate(new System.Uri(adUrl, UriKind.Absolute));
                 // The handler is attached after Navigate starts; a failed Navigate skips it.
                 myWeb.LoadCompleted += new LoadCompletedEventHandler(myWeb_LoadCompleted);

@@ -48,10 +48,9 @@ namespace QUAVERIA.Phone.Phone7Client
             Right = 2
         }
         /// <summary>
-        /// Holds a TurnPageOrientation value cast to int; Nothing stops timer_Tick from moving the
-        /// content.
+        /// Nothing stops timer_Tick from moving the content.
         /// </summary>
-        private int CurrentTurnPageOrientation;
+        private TurnPageOrientation CurrentTurnPageOrientation;
         QUAVERIA.Phone.BLLib.DataModel.ArticleModel Art = new QUAVERIA.Phone.BLLib.DataModel.ArticleModel();
         private bool isMouseCaptured;
         public ReadArticleOnline()
@@ -158,8 +157,7 @@ namespace QUAVERIA.Phone.Phone7Client
                 {
                     // The image is assigned 5000 ms after the change notice, and only if Art still
                     // shows that page when ImgSource fires.
-                    int TimeSpan = 5000;
-                    Assist.Ctrl.UIHelper.SetTimeout(TimeSpan, new Action(() =>
+                    Assist.Ctrl.UIHelper.SetTimeout(5000, new Action(() =>
                     {
                         imgArticleImage.Source = Art.ImgSource;
                     }));
@@ -185,7 +183,7 @@ namespace QUAVERIA.Phone.Phone7Client
             {
                 MagID = NavigationContext.QueryString.ContainsKey("MagID") == true ? int.Parse(NavigationContext.QueryString["MagID"]) : 0;
                 PageIndex = NavigationContext.QueryString.ContainsKey("PageIndex") == true ? int.Parse(NavigationContext.QueryString["PageIndex"]) : 0;
-                ArticleID = NavigationContext.QueryString.ContainsKey("ArticleID") == true ? new Guid(NavigationContext.QueryString["ArticleID"].ToString()) : Guid.Empty;
+                ArticleID = NavigationContext.QueryString.ContainsKey("ArticleID") == true ? new Guid(NavigationContext.QueryString["ArticleID"]) : Guid.Empty;
             }
             //如果上次有返回页码信息
             int BackPageIndex = RuntimeStatus.Get(RuntimeStatus.Key_ReaderBackPageIndex_ + MagID, -1);
@@ -218,7 +216,7 @@ namespace QUAVERIA.Phone.Phone7Client
             double value;
             switch (CurrentTurnPageOrientation)
             {
-                case (int)TurnPageOrientation.Left:
+                case TurnPageOrientation.Left:
                     // Each tick slides the page 30 pixels; past -550 the next page is bound, which
                     // also resets the offset to 10 and the orientation to Nothing so the timer no
                     // longer moves it.
@@ -230,7 +228,7 @@ namespace QUAVERIA.Phone.Phone7Client
                         BindContent();
                     }
                     break;
-                case (int)TurnPageOrientation.Right:
+                case TurnPageOrientation.Right:
                     // The right turn only moves when a previous page exists, so on the first page
                     // the timer ticks without effect.
                     if (PageIndex >= 1)
@@ -298,7 +296,7 @@ namespace QUAVERIA.Phone.Phone7Client
                     ADCtrl.PageIndex(lstPageIndex[PageIndex][1]);
 
                 }
-                this.CurrentTurnPageOrientation = (int)TurnPageOrientation.Nothing;
+                this.CurrentTurnPageOrientation = TurnPageOrientation.Nothing;
                 this.scrollViewerArticleContent.ScrollToVerticalOffset(0);
                 this.stpContent.SetValue(Canvas.LeftProperty, 10.0);
             }
@@ -473,7 +471,7 @@ namespace QUAVERIA.Phone.Phone7Client
                     {
                         Assist.Debug.Trace("不是最后一页，则开始翻页的动作");
                         this.articleTextContent.pause();
-                        CurrentTurnPageOrientation = (int)TurnPageOrientation.Left;
+                        CurrentTurnPageOrientation = TurnPageOrientation.Left;
                         timer.Start();
                         Assist.Debug.Trace("翻下一页");
 
@@ -481,7 +479,7 @@ namespace QUAVERIA.Phone.Phone7Client
                     else
                     {
                         this.stpContent.SetValue(Canvas.LeftProperty, 10.0);
-                        CurrentTurnPageOrientation = (int)TurnPageOrientation.Nothing;
+                        CurrentTurnPageOrientation = TurnPageOrientation.Nothing;
                         this.articleTextContent.resume();
                     }
                 }
@@ -492,20 +490,20 @@ namespace QUAVERIA.Phone.Phone7Client
                         if (PageIndex >= 1)
                         {
                             this.articleTextContent.pause();
-                            CurrentTurnPageOrientation = (int)TurnPageOrientation.Right;
+                            CurrentTurnPageOrientation = TurnPageOrientation.Right;
                             timer.Start();
                         }
                         else
                         {
                             this.stpContent.SetValue(Canvas.LeftProperty, 10.0);
-                            CurrentTurnPageOrientation = (int)TurnPageOrientation.Nothing;
+                            CurrentTurnPageOrientation = TurnPageOrientation.Nothing;
                             this.articleTextContent.resume();
                         }
                     }
                     else
                     {
                         this.stpContent.SetValue(Canvas.LeftProperty, 10.0);
-                        CurrentTurnPageOrientation = (int)TurnPageOrientation.Nothing;
+                        CurrentTurnPageOrientation = TurnPageOrientation.Nothing;
                         this.articleTextContent.resume();
                     }
                 }

@@ -86,9 +86,8 @@ namespace Assist.CodeTemplate
             // parse.
             int EndInt = TopCount;
             ImgsLoader = new ImagesLoader();//图片下载对象
-            foreach (var q in XE.Elements())
+            foreach (var e in XE.Elements())
             {
-                var e = (XElement)q;
                 DataModule DI = new DataModule();
                 try
                 {

@@ -66,7 +66,7 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
                          // being added.
                          for (int i = 0; i < ContentText.Length && BindTexting; i++)
                          {
-                             string tempText = ContentText[i].ToString();
+                             string tempText = ContentText[i];
 
                              if (tempText.Length > MaxCharCount)
                              {

@@ -35,9 +35,7 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
                     {
                         break;
                     }
-                    HotMag hotMag = new HotMag();
-
-                    hotMag = this.FindName("hotMag" + i.ToString()) as HotMag;
+                    HotMag hotMag = this.FindName("hotMag" + i.ToString()) as HotMag;
                     hotMag.Bind(refiningList[i - 1]);
                     // The handler is taken off first, so binding again leaves one handler per cell.
                     hotMag.OnTouchClickEvent -= new HotMag.TouchClickEvent(objHotMag_OnTouchClickEvent);

@@ -92,8 +92,7 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
             {
                 adCanvas.Children.Clear();
                 ADTextContent.Text = string.Empty;
-                List<AD> nowad = new List<AD>();
-                nowad = GetAD.ad.Where(p => p.ADid == adid).ToList();
+                List<AD> nowad = GetAD.ad.Where(p => p.ADid == adid).ToList();
                 if (nowad.Count > 0)
                 {
                     // A view is logged as soon as the ad is found, before its image has loaded.
@@ -145,8 +144,8 @@ namespace QUAVERIA.Phone.BLLib.Ctrl
             BitmapImage img = sender as BitmapImage;
             if (!adCanvas.Children.OfType<Image>().Any(i => i.Source == img))
                 return;
-            imgWidth = Convert.ToInt32(img.PixelWidth);
-            imgHeight = Convert.ToInt32(img.PixelHeight);
+            imgWidth = img.PixelWidth;
+            imgHeight = img.PixelHeight;
             adCanvas.SetValue(HeightProperty, (double)(imgHeight * (460.00f / imgWidth)));
             Action(RequestADid);
         }

@@ -45,9 +45,7 @@ namespace QUAVERIA.Phone.BLLib.Data
 
             // Display times survive through RuntimeStatus, so totals left from an earlier run go
             // into the next upload.
-            var v_InnerADLogStatus=RuntimeStatus.Get<Dictionary<string,int>>(RuntimeStatus.Key_ADLog,new Dictionary<string, int>());
-
-            ADShowTimeDic = v_InnerADLogStatus;
+            ADShowTimeDic = RuntimeStatus.Get<Dictionary<string,int>>(RuntimeStatus.Key_ADLog,new Dictionary<string, int>());
               
         }
 

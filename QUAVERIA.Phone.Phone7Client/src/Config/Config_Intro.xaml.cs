@@ -63,8 +63,8 @@ namespace QUAVERIA.Phone.Phone7Client
         {
             // The Tag must contain a comma; selectedTag[1] is the text colour.
             string[] selectedTag = (sender as RadioButton).Tag.ToString().Split(',');
-            BLLib.Config.Theme.ReaderBackgroundColor = selectedTag[0].ToString();
-            BLLib.Config.Theme.ReaderTextColor = selectedTag[1].ToString();
+            BLLib.Config.Theme.ReaderBackgroundColor = selectedTag[0];
+            BLLib.Config.Theme.ReaderTextColor = selectedTag[1];
         }
 
         //字体大小设置
