@@ -18,7 +18,7 @@ using static Tests.AppRun;
 
 namespace Tests
 {
-    /// <summary>One test a job, through the app as the phone starts it, against the magazine server stand-in.</summary>
+    /// <summary>The app's screens, driven as the phone starts it, against the magazine server stand-in.</summary>
     public class AppTests
     {
         static IEnumerable<int> Ids(string list) { return Items(list).Cast<Magazine>().Select(m => m.MagID); }

@@ -43,14 +43,14 @@ namespace QUAVERIA.Phone.Phone7Client
         {
             if (e.AddedItems.Count > 0)
             {
-                NodeModel mm = e.AddedItems[0] as NodeModel;
-                int intNodeID = mm.NodeID;
+                NodeModel node = e.AddedItems[0] as NodeModel;
+                int intNodeID = node.NodeID;
 
                 // Cleared before navigating so that returning to this page can reselect the same
                 // channel. The resulting SelectionChanged has no added items and is skipped.
                 lstNode.SelectedIndex = -1;
                 // NodeName is escaped, so BrandList reads whatever text the channel name holds.
-                base.NavigationService.Navigate(new Uri("/BrandList.xaml?NodeID=" + intNodeID + "&ChannelName=" + Uri.EscapeDataString(mm.NodeName), UriKind.Relative));
+                base.NavigationService.Navigate(new Uri("/BrandList.xaml?NodeID=" + intNodeID + "&ChannelName=" + Uri.EscapeDataString(node.NodeName), UriKind.Relative));
             }
         }
     }

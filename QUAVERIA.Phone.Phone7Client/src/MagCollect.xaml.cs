@@ -16,10 +16,10 @@ namespace QUAVERIA.Phone.Phone7Client
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
         {
-            BLLib.Data.MagCollect m = new BLLib.Data.MagCollect();
+            BLLib.Data.MagCollect objMagCollect = new BLLib.Data.MagCollect();
             // The collected list is read with an argument of 30.
-            m.GetList(30);
-            this.lstMagCollect.DataContext = m.MagCollectList;
+            objMagCollect.GetList(30);
+            this.lstMagCollect.DataContext = objMagCollect.MagCollectList;
         }
 
         private void lstMagCollect_SelectionChanged(object sender, SelectionChangedEventArgs e)

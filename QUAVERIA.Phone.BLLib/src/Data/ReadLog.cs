@@ -62,19 +62,19 @@ namespace QUAVERIA.Phone.BLLib.Data
             string MagIDString = MagID.ToString();
             for(int i=0;i<ALS.Count;i++)
             {
-                string[] obj=ALS[i];
+                string[] log=ALS[i];
                 // Every entry with this ID is dropped; Index ends as the last matching position,
                 // or -1 if none matched.
-                if (obj[0] != MagIDString)
+                if (log[0] != MagIDString)
                 {
-                    TempALS.Add(obj);
+                    TempALS.Add(log);
                 }
                 else
                 {
                     Index= i;
                     // The cached cover file is named from the MD5 of its URL in the ReadLog
                     // folder, matching where AddLog saved it.
-                    File.DeleteFile(URL.UrlToMD5FileName("/Res/ReadLog", obj[4], null));//删除图片文件
+                    File.DeleteFile(URL.UrlToMD5FileName("/Res/ReadLog", log[4], null));//删除图片文件
                 }
             }
             AppSettings.Set<List<string[]>>(AppSettings.Key_MagReadLog, TempALS);
@@ -95,13 +95,13 @@ namespace QUAVERIA.Phone.BLLib.Data
             BitmapImage backImg = new BitmapImage(new Uri("/Res/ArtBack.jpg", UriKind.Relative));
             for (int i = 0; i < ALS.Count && i < AppSettingReadLogCount; i++)
             {
-                string[] str = ALS[i];
+                string[] log = ALS[i];
                 Magazine ObjMag = new Magazine();
-                ObjMag.MagID = int.Parse(str[0]);
-                ObjMag.MagName = str[1];
-                ObjMag.ISSN = str[2];
-                ObjMag.ReadDate = str[3];
-                ObjMag.MagCoverUrl = str[4];
+                ObjMag.MagID = int.Parse(log[0]);
+                ObjMag.MagName = log[1];
+                ObjMag.ISSN = log[2];
+                ObjMag.ReadDate = log[3];
+                ObjMag.MagCoverUrl = log[4];
                 ObjMag.MagCover = backImg;
                 // Covers are cached in /Res/ReadLog so history shows offline; the placeholder
                 // stays until each loads.
@@ -141,8 +141,8 @@ namespace QUAVERIA.Phone.BLLib.Data
             List<string[]> NewALS = new List<string[]>();
             // The record layout is ID, name, ISSN, read date, cover URL; GetList and Remove read
             // these positions.
-            string[] str = new string[5] { Mag.MagID.ToString(), Mag.MagName, Mag.ISSN, Mag.ReadDate, Mag.MagCoverUrl };
-            NewALS.Insert(0, str);
+            string[] log = new string[5] { Mag.MagID.ToString(), Mag.MagName, Mag.ISSN, Mag.ReadDate, Mag.MagCoverUrl };
+            NewALS.Insert(0, log);
 
             // At most 100 older entries are carried forward, so the stored log holds up to 101
             // records.
@@ -151,12 +151,12 @@ namespace QUAVERIA.Phone.BLLib.Data
             string MagIDString = Mag.MagID.ToString();
             for (int i = 0; i < ALS.Count && i < AppSettingReadLogCount; i++)
             {
-                str = ALS[i];
+                log = ALS[i];
                 // Any earlier record for this magazine is skipped, so rereading moves it to the
                 // top instead of duplicating it.
-                if (str[0] != MagIDString)//添加除自己以外的杂志
+                if (log[0] != MagIDString)//添加除自己以外的杂志
                 {
-                    NewALS.Add(str);
+                    NewALS.Add(log);
                 }
             }
             AppSettings.Set<List<string[]>>(AppSettings.Key_MagReadLog, NewALS);

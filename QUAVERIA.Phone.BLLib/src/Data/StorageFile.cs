@@ -23,21 +23,21 @@ namespace QUAVERIA.Phone.BLLib.Data
             MagDownloadList mdl = new MagDownloadList();
             List<string[]> list = mdl.GetLogList();
             list.TrimExcess();
-            bool hasdelete;
+            bool isDownloaded;
             foreach (string magid in magids)
             {
-                hasdelete = false;
+                isDownloaded = false;
                 foreach (string[] s in list)
                 {
                     // Matches a folder name against the first field of each log entry.
                     if (s[0] == magid)
                     {
-                        hasdelete = true;
+                        isDownloaded = true;
                         break;
                     }
                 }
                 // Only files are cleared; the issue folder itself is left in place.
-                if (!hasdelete)
+                if (!isDownloaded)
                 {
                     Assist.IO.Directory.ClearDirFiles("/Mag/" + magid);
                 }
